@@ -1,0 +1,55 @@
+namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
+
+using Celeste.Mod.Entities;
+using Celeste.Mod.Ixsalia.Components;
+using Celeste.Mod.Ixsalia.Mechanics;
+using Celeste.Mod.Ixsalia.Module;
+using Monocle;
+using MonoMod.Utils;
+
+public class TriggerSpikesHook {
+    public TriggerSpikesOriginal? spikes;
+
+    public void Added(Entity self, Scene scene) {
+        // This hook keeps per-instance state, so each trigger spike needs its own hook object.
+        spikes = self as TriggerSpikesOriginal;
+        if (self.Get<IxsaliaNailCollider>() == null) {
+            self.Add(IxsaliaAPI.CreateNailCollider(OnNailHit));
+        }
+    }
+
+    public bool OnNailHit(Player player, Vector2 nailDir) {
+        // The direction field is read through reflection-based access, not a public member.
+        TriggerSpikesOriginal.Directions spikeDir = DynamicData.For(this.spikes!).Get<TriggerSpikesOriginal.Directions>("direction");
+
+        if (!SpikesHook.SpikesDirectionCheck((int)spikeDir, this.spikes!.Collider, nailDir, player)) {
+
+            return false;
+        }
+        // Both checks must pass before the swing counts as a hit.
+        if (!NailCollideCheck(player)) {
+            return false;
+        }
+        IxsaliaAPI.ApplyNailRebound();
+        IxsaliaAPI.PlayNailTinkSound();
+        IxsaliaAPI.ConsumeNailSwing();
+        return true;
+    }
+
+    public bool NailCollideCheck(Player player) {
+        // Temporarily swaps in the nail hitbox for the current direction; it is moved 14 units
+        // down when gravity is inverted.
+        Collider holdPlayer = player.Collider;
+        player.Collider = Nail.NailHitBoxes[Calc.Round(Nail.AbsoluteNailDir)];
+        Vector2 holdPosition = player.Collider.Position;
+        if (GravityHelperImports.IsPlayerInverted()) {
+            player.Collider.Position.Y += 14;
+        }
+        bool retValue = false;
+        // The original collider and its position are restored before returning, so the player's
+        // hitbox is left unchanged.
+        player.Collider.Position = holdPosition;
+        player.Collider = holdPlayer;
+        return retValue;
+    }
+}
