@@ -1,10 +1,10 @@
+using Celeste.Mod.Ixsalia.Components;
+using Celeste.Mod.Registry.DecalRegistryHandlers;
+using static Celeste.Mod.DecalRegistry;
 namespace Celeste.Mod.Ixsalia.DecalRegistry;
 
 using System.Xml;
-using Celeste.Mod.Ixsalia.Components;
-using Celeste.Mod.Registry.DecalRegistryHandlers;
 using Monocle;
-using static Celeste.Mod.DecalRegistry;
 
 public class HittableDecalRegistryHandler : DecalRegistryHandler {
     public override string Name => "ixsalia_hittable";

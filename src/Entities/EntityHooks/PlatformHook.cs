@@ -1,6 +1,6 @@
+using Celeste.Mod.Ixsalia.Components;
 namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
 
-using Celeste.Mod.Ixsalia.Components;
 using Monocle;
 
 public class PlatformHook {

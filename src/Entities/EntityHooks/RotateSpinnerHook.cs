@@ -1,7 +1,7 @@
+using Celeste.Mod.Ixsalia.Components;
 namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
 
 using System.Collections;
-using Celeste.Mod.Ixsalia.Components;
 using Monocle;
 
 public class RotateSpinnerHook {

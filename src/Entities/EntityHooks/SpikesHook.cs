@@ -1,7 +1,7 @@
-namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
-
 using Celeste.Mod.Ixsalia.Components;
 using Celeste.Mod.Ixsalia.Mechanics;
+namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
+
 using Monocle;
 using MonoMod.Utils;
 

@@ -1,9 +1,9 @@
-namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
-
 using Celeste.Mod.Entities;
 using Celeste.Mod.Ixsalia.Components;
 using Celeste.Mod.Ixsalia.Mechanics;
 using Celeste.Mod.Ixsalia.Module;
+namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
+
 using Monocle;
 using MonoMod.Utils;
 

@@ -1,0 +1,32 @@
+// Stand-in for the CherryHelper mod: its module, and a cat eye, a holdable that stops colliding
+// while held.
+using Celeste.Mod.Entities;
+using Microsoft.Xna.Framework;
+using Monocle;
+
+namespace Celeste.Mod.CherryHelper;
+
+public class CherryHelperModule : EverestModule
+{
+    public CherryHelperModule() => Metadata = new EverestModuleMetadata { Name = "CherryHelper" };
+    public override void Load() { }
+    public override void Unload() { }
+}
+
+[CustomEntity("CherryHelper/CatEye")]
+public class CatEye : Actor
+{
+    public Holdable Hold;
+
+    public CatEye(EntityData data, Vector2 offset) : base(data.Position + offset)
+    {
+        Collider = new Hitbox(10, 10, -5, -10);
+        Add(Hold = new Holdable());
+    }
+
+    public override void Update()
+    {
+        base.Update();
+        Collidable = !Hold.IsHeld;
+    }
+}
