@@ -26,6 +26,8 @@ public static class Loader {
         {typeof(Refill), () => RefillHook.Added},
         {typeof(DashSwitch), () => DashSwitchHook.Added },
         {typeof(HeartGem), () => new HeartGemHook().Added },
+        {typeof(TriggerSpikesOriginal), () => new TriggerSpikesHook().Added },
+        {typeof(Platform), () => PlatformHook.Added },
     };
 
     public static void Load() {
@@ -80,7 +82,7 @@ public static class Loader {
 
 	private static void AddMaddiesHelpingHand()
     {
-		table.Add(typeof(GroupedTriggerSpikes), () => new GroupedTriggerSpikesHook().Added);
+		table.Add(typeof(GroupedTriggerSpikes), () => new TriggerSpikesHook().Added);
     }
 
 	private static void AddCherryHelper()

@@ -8,21 +8,22 @@ using Monocle;
 using MonoMod.Utils;
 
 public class TriggerSpikesHook {
-    public TriggerSpikesOriginal? spikes;
+    public Entity? spikes;
 
     public void Added(Entity self, Scene scene) {
         // This hook keeps per-instance state, so each trigger spike needs its own hook object.
-        spikes = self as TriggerSpikesOriginal;
+        spikes = self;
         if (self.Get<IxsaliaNailCollider>() == null) {
             self.Add(IxsaliaAPI.CreateNailCollider(OnNailHit));
         }
     }
 
     public bool OnNailHit(Player player, Vector2 nailDir) {
-        // The direction field is read through reflection-based access, not a public member.
-        TriggerSpikesOriginal.Directions spikeDir = DynamicData.For(this.spikes!).Get<TriggerSpikesOriginal.Directions>("direction");
+        // The direction field is read through reflection-based access, not a public member, and as a
+        // number, since each kind of trigger spikes has a Directions enum of its own.
+        int spikeDir = Convert.ToInt32(DynamicData.For(this.spikes!).Get("direction"));
 
-        if (!SpikesHook.SpikesDirectionCheck((int)spikeDir, this.spikes!.Collider, nailDir, player)) {
+        if (!SpikesHook.SpikesDirectionCheck(spikeDir, this.spikes!.Collider, nailDir, player)) {
 
             return false;
         }
@@ -45,7 +46,7 @@ public class TriggerSpikesHook {
         if (GravityHelperImports.IsPlayerInverted()) {
             player.Collider.Position.Y += 14;
         }
-        bool retValue = false;
+        bool retValue = player.CollideCheck(this.spikes!);
         // The original collider and its position are restored before returning, so the player's
         // hitbox is left unchanged.
         player.Collider.Position = holdPosition;
