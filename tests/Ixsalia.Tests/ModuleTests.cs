@@ -1,3 +1,4 @@
+using Celeste.Mod.Ixsalia;
 using Celeste.Mod.Ixsalia.Entities;
 using Microsoft.Xna.Framework.Input;
 using static Ixsalia.Tests.Room;
@@ -20,5 +21,43 @@ public class ModuleTests
         room.Load(E("spinner", 14, -8));
         room.Swing(Keys.Right);
         Assert.NotNull(room.Get<CrystalStaticSpinner>());
+    }
+
+    [Fact]
+    public void EntitiesLoadByName()
+    {
+        using Room room = new();
+        var es = new List<EntityData>();
+        foreach (string k in new[] { "Nail", "Dull", "Broken" })
+            foreach (string d in new[] { "Up", "Down", "Left", "Right" })
+                es.Add(E($"Ixsalia/{k}Spikes{d}", 100, -40));
+        room.Load([.. es, E("Ixsalia/NailDashSwitchH", -100, -40, "leftSide", true), E("Ixsalia/NailDashSwitchV", -60, -40, "ceiling", true)]);
+        Assert.Equal(4, room.All<NailSpikes>().Count);
+        Assert.Equal(4, room.All<DullSpikes>().Count);
+        Assert.Equal(4, room.All<BrokenSpikes>().Count);
+        Assert.Equal(new[] { DashSwitch.Sides.Left, DashSwitch.Sides.Up }, room.All<NailDashSwitch>().Select(s => s.side));
+    }
+
+    [Fact]
+    public void FreezeAndCooldown()
+    {
+        foreach (bool on in new[] { true, false })
+        {
+            using Room r = new();
+            Settings.ForceEnableNail = true;
+            Settings.NailFreezeFrames = on;
+            r.Load();
+            MInput.Press(Keys.V);
+            r.Frames();
+            Assert.Equal(on, Engine.FreezeTimer > 0);
+        }
+        using Room room = new();
+        Settings.ForceEnableNail = true;
+        IxsaliaModule.Session.SwingCooldown = 1;
+        room.Load();
+        Assert.True(room.Swing(Keys.Right));
+        Assert.False(room.Swing(Keys.Right));
+        room.Frames(60);
+        Assert.True(room.Swing(Keys.Right));
     }
 }
