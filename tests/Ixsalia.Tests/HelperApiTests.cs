@@ -15,12 +15,12 @@ public class HelperApiTests
         Assert.False(room.Swing(Keys.Right));
         Assert.NotNull(room.Get<CrystalStaticSpinner>());
         Settings.ForceEnableNail = true;
-        Assert.True(room.Swing(Keys.Right));
+        Assert.True(room.Reload().Swing(Keys.Right));
         Assert.Null(room.Get<CrystalStaticSpinner>());
         Settings.ForceEnableNail = false;
         IxsaliaModule.Session.NailEnabled = true;
-        room.Reload().Frames(10);
-        Assert.True(room.Swing(Keys.Right));
+        room.Frames(9);
+        Assert.True(room.Reload().Swing(Keys.Right));
         Assert.Null(room.Get<CrystalStaticSpinner>());
     }
 
@@ -53,10 +53,11 @@ public class HelperApiTests
     {
         using Room room = new();
         Settings.ForceEnableNail = true;
-        room.Load(E("spinner", 0, 8));
+        room.Load();
         Entity e = new(new Vector2(0, 6)) { Collider = new Hitbox(8, 4) };
         e.Add(IxsaliaAPI.CreateNailCollider((Func<Player, Vector2, bool>)((p, d) => { IxsaliaAPI.ApplyNailRebound(1.5f); return true; })));
         room.Level.Add(e);
+        room.Level.Add(new CrystalStaticSpinner(E("spinner", 0, 8), Vector2.Zero));
         room.Level.UpdateLists();
         Assert.True(room.Swing(Keys.Down));
         Assert.Null(room.Get<CrystalStaticSpinner>());

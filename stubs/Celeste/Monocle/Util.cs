@@ -204,7 +204,11 @@ public static class MInput
 
     public static void Press(Keys key) => down.Add(key);
     public static void Release(Keys key) => down.Remove(key);
-    public static void ReleaseAll() => down.Clear();
+    public static void ReleaseAll()
+    {
+        down.Clear();
+        held.Clear();
+    }
     public static bool Check(Keys key) => held.Contains(key);
     public static bool Pressed(Keys key) => pressed.Contains(key);
 
