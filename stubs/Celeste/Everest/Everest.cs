@@ -37,7 +37,6 @@ namespace Celeste.Mod
     public static class Logger
     {
         public static void Verbose(string tag, string message) { }
-        public static void Info(string tag, string message) => Console.Error.WriteLine($"[{tag}] {message}");
         public static void Warn(string tag, string message) => Console.Error.WriteLine($"[{tag}] warning: {message}");
     }
 

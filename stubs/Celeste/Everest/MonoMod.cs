@@ -37,8 +37,6 @@ namespace MonoMod.ModInterop
                     field.SetValue(null, method.CreateDelegate(field.FieldType));
             }
         }
-
-        public static void Unexport(string name) => exports.Remove(name);
     }
 }
 

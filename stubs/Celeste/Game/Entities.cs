@@ -240,15 +240,18 @@ public class Spikes : Entity
         Direction = dir;
         spikeType = data.Attr("type", "default");
         size = dir is Directions.Up or Directions.Down ? data.Width : data.Height;
-        Collider = dir switch
-        {
-            Directions.Up => new Hitbox(size, 3, 0, -3),
-            Directions.Down => new Hitbox(size, 3),
-            Directions.Left => new Hitbox(3, size, -3),
-            _ => new Hitbox(3, size)
-        };
+        Collider = SpikeHitbox((int)dir, size);
         Add(new PlayerCollider(OnCollide));
     }
+
+    /// <summary>A 3-pixel strip on the side the spikes point to (Up, Down, Left, Right).</summary>
+    internal static Hitbox SpikeHitbox(int dir, int size) => dir switch
+    {
+        0 => new Hitbox(size, 3, 0, -3),
+        1 => new Hitbox(size, 3),
+        2 => new Hitbox(3, size, -3),
+        _ => new Hitbox(3, size)
+    };
 
     /// <summary>One image every 8 pixels, built when the spikes join the scene.</summary>
     public override void Added(Scene scene)
@@ -281,14 +284,7 @@ public class TriggerSpikesOriginal : Entity
     public TriggerSpikesOriginal(EntityData data, Vector2 offset, Directions dir) : base(data.Position + offset)
     {
         direction = dir;
-        int size = dir is Directions.Up or Directions.Down ? data.Width : data.Height;
-        Collider = dir switch
-        {
-            Directions.Up => new Hitbox(size, 3, 0, -3),
-            Directions.Down => new Hitbox(size, 3),
-            Directions.Left => new Hitbox(3, size, -3),
-            _ => new Hitbox(3, size)
-        };
+        Collider = Spikes.SpikeHitbox((int)dir, dir is Directions.Up or Directions.Down ? data.Width : data.Height);
     }
 }
 
@@ -477,7 +473,7 @@ public class Refill : Entity
 
 public class Booster : Entity
 {
-    public static ParticleType P_Burst = new(), P_BurstRed = new(), P_Appear = new();
+    public static ParticleType P_Burst = new(), P_BurstRed = new();
     public static Vector2 playerOffset = new(0f, -2f);
 
     public bool red;
@@ -580,13 +576,8 @@ public class LightOcclude : Component
 public class SoundSource : Component
 {
     public Vector2 Position;
-    public string EventName;
     public SoundSource() : base(true, false) { }
-    public SoundSource Play(string path, string param = null, float value = 0f)
-    {
-        EventName = path;
-        return this;
-    }
+    public SoundSource Play(string path, string param = null, float value = 0f) => this;
 }
 
 public class TalkComponent : Component

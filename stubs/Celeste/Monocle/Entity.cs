@@ -75,7 +75,6 @@ public class Entity
     public virtual void DebugRender(Camera camera) { }
 
     public void Add(Component component) => Components.Add(component);
-    public void Add(params Component[] components) { foreach (var c in components) Components.Add(c); }
     public void Remove(Component component) => Components.Remove(component);
     public void RemoveSelf() => Scene?.Remove(this);
     public T Get<T>() where T : Component => Components.Get<T>();
@@ -96,15 +95,6 @@ public class Entity
 
     public T CollideFirst<T>() where T : Entity =>
         Scene?.Tracker.GetEntities<T>().FirstOrDefault(e => e != this && Collide.Check(this, e));
-
-    public T CollideFirst<T>(Vector2 at) where T : Entity
-    {
-        Vector2 old = Position;
-        Position = at;
-        T result = CollideFirst<T>();
-        Position = old;
-        return result;
-    }
 
     public bool CollideRect(Rectangle rect) => Collidable && collider != null && collider.Collide(rect);
 }
@@ -214,7 +204,6 @@ public class Scene
 {
     private readonly List<Entity> entities = new(), toAdd = new(), toRemove = new();
     public float TimeActive;
-    public bool Paused;
     public Tracker Tracker { get; }
 
     public Scene() => Tracker = new Tracker(this);
@@ -261,7 +250,6 @@ public class Scene
     public virtual void Update()
     {
         UpdateLists();
-        if (Paused) return;
         TimeActive += Engine.DeltaTime;
         foreach (Entity e in entities.ToList())
             if (e.Active && e.Scene == this)
@@ -274,9 +262,6 @@ public class Scene
 
     public bool CollideCheck<T>(Vector2 point) where T : Entity =>
         Tracker.GetEntities<T>().Any(e => e.Collidable && e.Collider != null && e.Collider.Collide(point));
-
-    public bool CollideCheck<T>(Rectangle rect) where T : Entity =>
-        Tracker.GetEntities<T>().Any(e => e.CollideRect(rect));
 
     /// <summary>Walks from one point to another and returns the last point before something of type T.</summary>
     public Vector2 LineWalkCheck<T>(Vector2 from, Vector2 to, float precision) where T : Entity

@@ -53,8 +53,6 @@ public class Atlas
     public MTexture this[string id] =>
         textures.TryGetValue(id, out MTexture texture) ? texture : throw new KeyNotFoundException($"Texture '{id}' not found in the atlas");
 
-    public bool Has(string id) => textures.ContainsKey(id);
-
     /// <summary>The textures named key followed by a number, in number order.</summary>
     public List<MTexture> GetAtlasSubtextures(string key) =>
         textures.Where(t => t.Key.Length > key.Length && t.Key.StartsWith(key, StringComparison.Ordinal) && t.Key[key.Length..].All(char.IsDigit))
@@ -105,7 +103,7 @@ public class Sprite : Image
     private readonly Atlas atlas;
     public string Path;
     public Dictionary<string, Animation> Animations = new();
-    public string CurrentAnimationID = "", LastAnimationID = "";
+    public string CurrentAnimationID = "";
     public int CurrentAnimationFrame;
     public bool Animating;
     public float Rate = 1f;
@@ -154,7 +152,6 @@ public class Sprite : Image
         if (CurrentAnimationID == id && !restart) return;
         if (!Animations.TryGetValue(id, out Animation anim))
             throw new Exception($"No Animation defined for ID: {id}");
-        LastAnimationID = CurrentAnimationID;
         CurrentAnimationID = id;
         current = anim;
         Animating = anim.Delay > 0;
@@ -197,7 +194,6 @@ public class Sprite : Image
             {
                 string id = CurrentAnimationID;
                 Animating = false;
-                LastAnimationID = id;
                 CurrentAnimationID = "";
                 OnFinish?.Invoke(id);
             }

@@ -94,7 +94,6 @@ public class Coroutine : Component
     private readonly Stack<IEnumerator> enumerators = new();
     private readonly bool removeOnComplete;
     private float waitTimer;
-    public bool Finished;
 
     public Coroutine(IEnumerator functionCall, bool removeOnComplete = true) : base(true, false)
     {
@@ -126,7 +125,6 @@ public class Coroutine : Component
                 default: return;
             }
         }
-        Finished = true;
         if (removeOnComplete) RemoveSelf();
     }
 }
@@ -136,7 +134,6 @@ public class StateMachine : Component
     private readonly Action[] begins, ends;
     private readonly Func<int>[] updates;
     public int state;
-    public bool ChangedStates;
 
     public StateMachine(int maxStates = 32) : base(true, false)
     {
@@ -163,7 +160,6 @@ public class StateMachine : Component
 
     public void ForceState(int toState)
     {
-        ChangedStates = true;
         ends[state]?.Invoke();
         state = toState;
         begins[state]?.Invoke();
@@ -171,7 +167,6 @@ public class StateMachine : Component
 
     public override void Update()
     {
-        ChangedStates = false;
         if (updates[state] != null)
             State = updates[state]();
     }
@@ -180,10 +175,9 @@ public class StateMachine : Component
 public class Wiggler : Component
 {
     public float Value;
-    public bool Wiggling;
     public Wiggler() : base(false, false) { }
-    public void Start() => Wiggling = Active = true;
-    public void Stop() => Wiggling = Active = false;
+    public void Start() => Active = true;
+    public void Stop() => Active = false;
 }
 
 public class ParticleType { }
@@ -203,7 +197,6 @@ public static class MInput
     internal static readonly List<VirtualButton> Buttons = new();
 
     public static void Press(Keys key) => down.Add(key);
-    public static void Release(Keys key) => down.Remove(key);
     public static void ReleaseAll()
     {
         down.Clear();
