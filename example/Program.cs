@@ -29,13 +29,14 @@ room.Entities.AddRange(new[] {
     Place("spinner", 14, -8),
     Place("Ixsalia/NailDashBlock", -24, -16),
     Place("Ixsalia/NailCrystalHeart", 0, -22, ("hitCount", 2)),
-    Place("refill", 60, -8),
+    Place("booster", 20, -12),
 });
 Level level = new() { Session = new Session { Level = "start", Levels = { room } } };
 Engine.Scene = level;
 level.LoadLevel(Player.IntroTypes.Respawn, true);
 Player player = level.Tracker.GetEntity<Player>();
-List<Entity> watched = level.Entities.Where(e => e is not Player && e is not SolidTiles && e.Get<IxsaliaNailCollider>() != null).ToList();
+Dictionary<Entity, Vector2> watched = level.Entities.Where(e => e is not Player && e is not SolidTiles && e.Get<IxsaliaNailCollider>() != null)
+    .ToDictionary(e => e, e => e.Position);
 
 void Swing(string what, params Keys[] aim)
 {
@@ -52,10 +53,10 @@ Swing("left", Keys.Left);
 Swing("up", Keys.Up);
 Swing("up", Keys.Up);
 
-foreach (Entity entity in watched)
+foreach (var (entity, start) in watched)
 {
     string state = entity.Scene == null ? "removed"
         : entity is HeartGem heart ? (heart.collected ? "collected" : $"standing, hit counter {entity.Get<HitCounter>()?.Count}")
-        : $"standing at {entity.Position}";
+        : entity.Position != start ? $"moved from {start} to {entity.Position}" : "untouched";
     Console.WriteLine($"{entity.GetType().Name}: {state}");
 }
