@@ -414,9 +414,10 @@ public class TheoCrystal : Actor
     {
         base.Update();
         if (Hold.IsHeld) return;
-        if (!OnGround()) Speed.Y = Calc.Approach(Speed.Y, 200f, 900f * Engine.DeltaTime);
+        bool onGround = OnGround();
+        if (!onGround) Speed.Y = Calc.Approach(Speed.Y, 200f, 900f * Engine.DeltaTime);
         else if (Speed.Y > 0) Speed.Y = 0;
-        Speed.X = Calc.Approach(Speed.X, 0, (OnGround() ? 800f : 350f) * Engine.DeltaTime);
+        Speed.X = Calc.Approach(Speed.X, 0, (onGround ? 800f : 350f) * Engine.DeltaTime);
         MoveH(Speed.X * Engine.DeltaTime, () => Speed.X = 0);
         MoveV(Speed.Y * Engine.DeltaTime, () => Speed.Y = 0);
     }

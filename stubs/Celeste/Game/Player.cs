@@ -35,8 +35,8 @@ public class DashListener : Component
 
 public class Player : Actor
 {
-    public const int StNormal = 0, StClimb = 1, StDash = 2, StSwim = 3, StBoost = 4, StRedDash = 5, StHitSquash = 6,
-        StLaunch = 7, StPickup = 8, StDreamDash = 9, StDummy = 11, StStarFly = 19;
+    public const int StNormal = 0, StDash = 2, StSwim = 3, StBoost = 4, StRedDash = 5, StHitSquash = 6,
+        StLaunch = 7, StDreamDash = 9, StDummy = 11, StStarFly = 19;
 
     public enum IntroTypes { Respawn, None }
 
