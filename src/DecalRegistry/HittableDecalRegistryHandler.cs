@@ -56,8 +56,8 @@ public class HittableDecalRegistryHandler : DecalRegistryHandler {
             return;
         }
         // The hitbox defaults to the scaled first-frame size, centred on the decal.
-        int width = decal.textures[0].Width, height = decal.textures[0].Height, hitboxWidth = width;
-        ScaleRectangle(decal, ref hitboxWidth, ref height, ref hitboxWidth, ref height);
+        int width = decal.textures[0].Width, height = decal.textures[0].Height, hitboxWidth = width, x = 0, y = 0;
+        ScaleRectangle(decal, ref x, ref y, ref hitboxWidth, ref height);
 
         var hitbox = new Hitbox(hitboxWidth, height, -hitboxWidth / 2, -height / 2);
         // A configured position replaces the centring offset.

@@ -72,7 +72,7 @@ public class InteractableEntity : Entity {
     public override void Update() {
         base.Update();
 
-		if (talk == null || !showIndicatorWhenInRadius)
+		if (talk?.Entity == null || !showIndicatorWhenInRadius)
 			return;
 
         Player player = Scene.Tracker.GetEntity<Player>();

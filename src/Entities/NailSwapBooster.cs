@@ -14,7 +14,7 @@ namespace Celeste.Mod.Ixsalia.Entities;
 public class NailSwapBooster : Booster
 {
     public HitCounter hitCounter;
-    public static string textureFolder;
+    public string textureFolder;
     public bool oneUse;
 
     /// <summary>
@@ -50,8 +50,6 @@ public class NailSwapBooster : Booster
         : base(data.Position + offset, false)
     {
         oneUse = data.Bool("oneUse", false);
-        // Static field: the most recently built booster sets the folder for every NailSwapBooster
-        // that calls UpdateTexture later.
         textureFolder = data.Attr("textureFolder", "objects/ixsalia/nailSwapBooster/");
         red = data.Bool("red", false);
         particleType = red ? P_BurstRed : P_Burst;

@@ -56,10 +56,12 @@ public class NailZipMover : Solid {
     public NailZipMover(EntityData data, Vector2 offset)
         : this(data.Position + offset, data.Width, data.Height, data.Nodes[0] + offset, data.Attr("textureFolder", "objects/zipmover/")) {
         // A missing settings asset leaves the default settings in place, because the
-        // null-conditional makes the comparison false; only a failed parse logs the warning.
+        // null-conditional makes the comparison false; a failed parse logs the warning and goes
+        // back to the defaults.
         if (Everest.Content.Get($"Graphics/Atlases/Gameplay/{textureFolder}/settings", false)?
                 .TryDeserialize(out extraSettings) == false) {
             Logger.Warn("Ixsalia", "Failed deserializing NailZipMoverSettings");
+            extraSettings = new();
         }
 
         speed = data.Float("speed", 2f);

@@ -400,7 +400,7 @@ public class Nail
         List<Component> toHit = new List<Component>();
         foreach (IxsaliaNailCollider collider in NailColliders)
         {
-            if (collider.HitCheck(self))
+            if (collider.HasBeenHit != true && collider.HitCheck(self))
             {
                 toHit.Add(collider);
             }

@@ -13,8 +13,8 @@ public class DecalTests
         Settings.ForceEnableNail = true;
         r.Load();
         var d = r.Session.Levels[0].FgDecals;
-        d.Add(new() { Texture = "test/lamp", Position = new(12, -8) });
-        d.Add(new() { Texture = "test/bell", Position = new(-12, -8) });
+        d.Add(new() { Texture = "test/lamp", Position = new(20, -8), Scale = new(2, 1) });
+        d.Add(new() { Texture = "test/bell", Position = new(-12, -8), Scale = new(-1, 1) });
         r.Reload();
         string N() => string.Join(",", r.All<Decal>().Select(x => x.Name[12..]).Order());
         r.Swing(Keys.Left);
@@ -29,8 +29,8 @@ public class DecalTests
         Assert.False(Nail.SwingHit);
         Assert.Equal(-125, r.Player.Speed.X);
         Assert.Contains("f", r.Session.Flags);
-        Assert.Contains("event:/s", Audio.Played);
         r.Frames(15);
+        Assert.Single(Audio.Played, "event:/s");
         Assert.Equal("bell_hitFinish,lamp_hitFinish", N());
         r.Reload();
         Assert.Equal("bell,lamp_hitFinish", N());
