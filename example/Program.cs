@@ -1,18 +1,14 @@
-// The host's part, as the game and Everest do it: register the mods, load a room from entity
+// The host's part, as the game and Everest do it: register the mod, load a room from entity
 // names, swing the nail with an aim, run frames and print what happened.
 using Celeste;
 using Celeste.Mod;
-using Celeste.Mod.CherryHelper;
-using Celeste.Mod.CollabUtils2;
 using Celeste.Mod.Ixsalia;
 using Celeste.Mod.Ixsalia.Components;
-using Celeste.Mod.MaxHelpingHand;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Monocle;
 
-foreach (EverestModule module in new EverestModule[] { new CollabUtils2Module(), new MaxHelpingHandModule(), new CherryHelperModule(), new IxsaliaModule() })
-    Everest.Register(module);
+Everest.Register(new IxsaliaModule());
 IxsaliaModule.Settings.ForceEnableNail = true;
 
 int id = 0;

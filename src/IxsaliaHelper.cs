@@ -39,11 +39,7 @@ public static class IxsaliaHelper
     public static bool SkinHasNailAnimation(Player player) => Nail.SwingAnimations.Values.All(player.Sprite.Has);
 
     /// <summary>
-    /// The signed angle from a to b in radians, within (-pi, pi].
+    /// The signed angle from a to b in radians.
     /// </summary>
-    public static float AngleBetween(Vector2 a, Vector2 b)
-    {
-        float angle = MathF.Atan2(a.X * b.Y - a.Y * b.X, a.X * b.X + a.Y * b.Y);
-        return angle == -MathF.PI ? MathF.PI : angle;
-    }
+    public static float AngleBetween(Vector2 a, Vector2 b) => MathF.Atan2(a.X * b.Y - a.Y * b.X, a.X * b.X + a.Y * b.Y);
 }

@@ -12,7 +12,7 @@ namespace Celeste.Mod.Ixsalia.Triggers;
 [CustomEntity("Ixsalia/NailModifierTrigger")]
 public class NailModifierTrigger : Trigger
 {
-    public bool block, enable, disableInteract, strictHitboxes, recoil, playTinkSound;
+    public bool block, enable, disableInteract, recoil, playTinkSound;
     public string method, parameters;
 
     public NailModifierTrigger(EntityData data, Vector2 offset) : base(data, offset)
@@ -20,7 +20,6 @@ public class NailModifierTrigger : Trigger
         block = data.Bool("block");
         enable = data.Bool("enable");
         disableInteract = data.Bool("disableInteract");
-        strictHitboxes = data.Bool("strictHitboxes");
         method = data.Attr("method", "");
         parameters = data.Attr("parameters", "");
         recoil = data.Bool("recoil", true);
@@ -35,7 +34,7 @@ public class NailModifierTrigger : Trigger
             if (entity == this || !CollideCheck(entity))
                 continue;
 
-            entity.Add(new NailModifier(block, enable, disableInteract, strictHitboxes));
+            entity.Add(new NailModifier(block, enable, disableInteract));
             if (method != "")
                 entity.Add(IxsaliaNailCollider.CreateReflectionNailCollider(method, parameters, recoil, playTinkSound));
         }

@@ -95,10 +95,10 @@ namespace Celeste.Mod.CelesteNet
         public static readonly List<CelesteNetConnection> Connections = new();
         private static uint lastID;
 
-        public static CelesteNetConnection Connect(string name)
+        public static CelesteNetConnection Connect()
         {
             Data.RegisterTypes(Everest.Modules.Select(m => m.GetType().Assembly));
-            CelesteNetConnection con = new() { PlayerInfo = new DataPlayerInfo { ID = ++lastID, Name = name } };
+            CelesteNetConnection con = new() { PlayerInfo = new DataPlayerInfo { ID = ++lastID } };
             Data.Players[con.PlayerInfo.ID] = con.PlayerInfo;
             Connections.Add(con);
             return con;
@@ -154,7 +154,6 @@ namespace Celeste.Mod.CelesteNet.DataTypes
         static DataPlayerInfo() => DataID = "playerInfo";
 
         public uint ID;
-        public string Name;
     }
 
     public abstract class MetaType
@@ -207,8 +206,8 @@ namespace Celeste.Mod.CelesteNet.Client
         public override void Load() { }
         public override void Unload() => Context?.Dispose();
 
-        /// <summary>Connects to the relay as the named player.</summary>
-        public CelesteNetClientContext Connect(string name) => Context = new CelesteNetClientContext(new Game(), name);
+        /// <summary>Connects to the relay as a new player.</summary>
+        public CelesteNetClientContext Connect() => Context = new CelesteNetClientContext(new Game());
     }
 
     public class CelesteNetClient
@@ -222,17 +221,15 @@ namespace Celeste.Mod.CelesteNet.Client
     public class CelesteNetClientContext : IDisposable
     {
         public CelesteNetClient Client;
-        public readonly List<CelesteNetGameComponent> Components = new();
         private readonly List<(object Target, MethodInfo Method, Type DataType)> handlers = new();
 
-        public CelesteNetClientContext(Game game, string name)
+        public CelesteNetClientContext(Game game)
         {
-            Client = new CelesteNetClient { Con = CelesteNetRelay.Connect(name) };
+            Client = new CelesteNetClient { Con = CelesteNetRelay.Connect() };
             foreach (Type type in Everest.Modules.Select(m => m.GetType().Assembly).Distinct().SelectMany(a => a.GetTypes())
                          .Where(t => !t.IsAbstract && typeof(CelesteNetGameComponent).IsAssignableFrom(t)))
             {
                 CelesteNetGameComponent component = (CelesteNetGameComponent)Activator.CreateInstance(type, this, game);
-                Components.Add(component);
                 foreach (MethodInfo method in type.GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.Name == "Handle"))
                 {
                     ParameterInfo[] ps = method.GetParameters();
@@ -257,14 +254,7 @@ namespace Celeste.Mod.CelesteNet.Client.Components
 {
     public class CelesteNetGameComponent
     {
-        public CelesteNetClientContext Context;
-        public Game Game;
-
-        public CelesteNetGameComponent(CelesteNetClientContext context, Game game)
-        {
-            Context = context;
-            Game = game;
-        }
+        public CelesteNetGameComponent(CelesteNetClientContext context, Game game) { }
     }
 }
 
@@ -280,7 +270,7 @@ namespace Celeste.Mod.CelesteNet.Client.Entities
         {
             PlayerInfo = playerInfo;
             Collider = new Hitbox(8, 11, -4, -11);
-            Add(Sprite = new PlayerSprite(PlayerSpriteMode.Madeline));
+            Add(Sprite = new PlayerSprite());
         }
     }
 }

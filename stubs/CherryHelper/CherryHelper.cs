@@ -1,5 +1,4 @@
-// Stand-in for the CherryHelper mod: its module, and a cat eye, a holdable that stops colliding
-// while held.
+// Stand-in for the CherryHelper mod: its module, and a cat eye.
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
@@ -16,17 +15,5 @@ public class CherryHelperModule : EverestModule
 [CustomEntity("CherryHelper/CatEye")]
 public class CatEye : Actor
 {
-    public Holdable Hold;
-
-    public CatEye(EntityData data, Vector2 offset) : base(data.Position + offset)
-    {
-        Collider = new Hitbox(10, 10, -5, -10);
-        Add(Hold = new Holdable());
-    }
-
-    public override void Update()
-    {
-        base.Update();
-        Collidable = !Hold.IsHeld;
-    }
+    public CatEye(EntityData data, Vector2 offset) : base(data.Position + offset) => Collider = new Hitbox(10, 10, -5, -10);
 }

@@ -1,4 +1,4 @@
-// Stand-in for the CollabUtils2 mod: its module, and a mini heart that is collected like a heart.
+// Stand-in for the CollabUtils2 mod: its module, and a mini heart that can be collected.
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
@@ -28,7 +28,6 @@ namespace Celeste.Mod.CollabUtils2.Entities
         public MiniHeart(EntityData data, Vector2 offset) : base(data.Position + offset)
         {
             Collider = new Hitbox(12, 12, -6, -6);
-            Add(new PlayerCollider(Collect));
         }
 
         public void Collect(Player player)

@@ -7,7 +7,6 @@ namespace Celeste.Mod.GravityHelper;
 public class GravityHelperModule : EverestModule
 {
     public static bool PlayerInverted;
-    public static readonly HashSet<Actor> InvertedActors = new();
 
     public GravityHelperModule() => Metadata = new EverestModuleMetadata { Name = "GravityHelper" };
     public override void Load() => typeof(GravityHelperExports).ModInterop();
@@ -18,5 +17,5 @@ public class GravityHelperModule : EverestModule
 public static class GravityHelperExports
 {
     public static bool IsPlayerInverted() => GravityHelperModule.PlayerInverted;
-    public static bool IsActorInverted(Actor actor) => actor is Player ? GravityHelperModule.PlayerInverted : GravityHelperModule.InvertedActors.Contains(actor);
+    public static bool IsActorInverted(Actor actor) => actor is Player && GravityHelperModule.PlayerInverted;
 }

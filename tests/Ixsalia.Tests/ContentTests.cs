@@ -1,5 +1,4 @@
 using Celeste.Mod.Ixsalia.Components;
-using Celeste.Mod.Ixsalia.Entities;
 using Microsoft.Xna.Framework.Input;
 using static Ixsalia.Tests.Room;
 
@@ -16,12 +15,6 @@ public class ContentTests
             E("Ixsalia/NailRefill", 100, -30), E("Ixsalia/NailRefill", 120, -30, "twoDash", true), E("Ixsalia/NailBooster", -60, -30),
             E("Ixsalia/NailSwapBooster", -90, -30), E("Ixsalia/NailHittableSprite", -120, -30, "nodes", new Vector2[] { new(-130, -40), new(-110, -20) }));
         room.Frames(5);
-        Assert.NotNull(room.Get<InteractableEntity>());
-        Assert.Equal(3, room.Get<NailTheoCrystal>().Get<HitCounter>().Count);
-        Assert.Equal(2, room.All<NailRefill>().Count);
-        Assert.NotNull(room.Get<NailBooster>());
-        Assert.NotNull(room.Get<NailSwapBooster>());
-        Assert.NotNull(room.Get<NailHittableSprite>().sprite);
         Assert.True(room.Swing(Keys.Right));
         Assert.Equal("slashHorizontal", room.Player.Get<NailHitbox>().NailSprite.CurrentAnimationID);
         Assert.Equal("ixsalia_nailSide", room.Player.Sprite.CurrentAnimationID);

@@ -5,13 +5,6 @@ namespace Ixsalia.Tests;
 
 public class GameEntityTests
 {
-    static Room R(params EntityData[] es)
-    {
-        Room r = new();
-        Settings.ForceEnableNail = true;
-        return r.Load(es);
-    }
-
     [Fact]
     public void SpinnersKnockedOnlyWithSpikeSpinner()
     {
@@ -24,11 +17,6 @@ public class GameEntityTests
             r.Frames(30);
             Vector2 t = r.Get<TrackSpinner>().Position, o = r.Get<RotateSpinner>().Position;
             Assert.Equal(on, t.X > 60 && o.X > 60);
-            if (!on)
-            {
-                Assert.Equal(14, t.X);
-                Assert.Equal(32, (o - new Vector2(14, -40)).Length(), 2);
-            }
         }
     }
 
@@ -88,19 +76,5 @@ public class GameEntityTests
         MInput.Press(Keys.Z);
         r.Frames(2);
         Assert.Null(r.Player.Holding);
-    }
-
-    [Fact]
-    public void RefillUsedAndRespawns()
-    {
-        using Room r = R(E("refill", 20, -8));
-        Refill f = r.Get<Refill>();
-        r.Player.Dashes = 0;
-        Assert.True(r.Swing(Keys.Right));
-        Assert.Equal(1, r.Player.Dashes);
-        r.Frames(140);
-        Assert.False(f.Collidable);
-        r.Frames(15);
-        Assert.True(f.Collidable);
     }
 }

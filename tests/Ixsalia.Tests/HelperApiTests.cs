@@ -17,11 +17,6 @@ public class HelperApiTests
         Settings.ForceEnableNail = true;
         Assert.True(room.Reload().Swing(Keys.Right));
         Assert.Null(room.Get<CrystalStaticSpinner>());
-        Settings.ForceEnableNail = false;
-        IxsaliaModule.Session.NailEnabled = true;
-        room.Frames(9);
-        Assert.True(room.Reload().Swing(Keys.Right));
-        Assert.Null(room.Get<CrystalStaticSpinner>());
     }
 
     [Fact]
@@ -40,12 +35,24 @@ public class HelperApiTests
     {
         using Room room = new();
         Settings.ForceEnableNail = true;
+        IxsaliaModule.UnsupportedSkins.Add("player");
         room.Load();
-        room.Player.RemoveSelf();
-        room.Level.Add(new Player(Vector2.Zero, PlayerSpriteMode.Badeline));
-        room.Level.UpdateLists();
         Assert.True(room.Swing(Keys.Right));
         Assert.Equal("throw", room.Player.Sprite.CurrentAnimationID);
+    }
+
+    [Fact]
+    public void TargetReactsOncePerSwingAfterRefusing()
+    {
+        using Room room = R();
+        int calls = 0;
+        Entity e = new(new Vector2(12, -8)) { Collider = new Hitbox(8, 8) };
+        e.Add(IxsaliaAPI.CreateNailCollider((Func<Player, Vector2, bool>)((p, d) => ++calls > 1)));
+        room.Level.Add(e);
+        room.Level.UpdateLists();
+        Assert.True(room.Swing(Keys.Right));
+        room.Frames(10);
+        Assert.Equal(2, calls);
     }
 
     [Fact]

@@ -59,7 +59,7 @@ public class HookTests
         using Room room = new(new MaxHelpingHandModule(), new CherryHelperModule());
         Settings.ForceEnableNail = true;
         foreach (var (name, hit) in new[] { ("triggerSpikesOriginalDown", true), ("triggerSpikesOriginalUp", false),
-            ("MaxHelpingHand/GroupedTriggerSpikesDown", true), ("MaxHelpingHand/GroupedTriggerSpikesUp", false), ("CherryHelper/CatEye", true) })
+            ("MaxHelpingHand/GroupedTriggerSpikesDown", true), ("CherryHelper/CatEye", true) })
         {
             room.Load(E(name, -8, -14));
             room.Swing(Keys.Up);

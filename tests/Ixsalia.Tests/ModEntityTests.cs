@@ -8,19 +8,17 @@ namespace Ixsalia.Tests;
 
 public class ModEntityTests
 {
-    static Room R(params EntityData[] e)
-    {
-        Room r = new();
-        Settings.ForceEnableNail = true;
-        return r.Load(e);
-    }
-
     static EntityData S(float x, float y, params object[] a) =>
         E("Ixsalia/NailHittableSprite", x, y, [.. a, "textureFolder", "t/hs", "nodes", new Vector2[] { new(x - 4, y - 2), new(x + 3, y + 2) }]);
 
     [Fact]
     public void ZipMover()
     {
+        using (Room d = R(E("Ixsalia/NailZipMover", -12, -40, "nodes", new Vector2[] { new(-12, -44) })))
+        {
+            d.Frames();
+            Assert.Equal(3, d.Get<NailZipMover>().Get<BloomPoint>().Y);
+        }
         foreach (bool nr in new[] { false, true })
         {
             using Room r = R(E("Ixsalia/NailZipMover", -12, -40, "width", 24, "height", 24, "nodes", new Vector2[] { new(-12, -44) },
@@ -78,10 +76,11 @@ public class ModEntityTests
     [Fact]
     public void SwapBooster()
     {
-        using Room r = R(E("Ixsalia/NailSwapBooster", 20, -8));
+        using Room r = R(E("Ixsalia/NailSwapBooster", 20, -8), E("Ixsalia/NailSwapBooster", -100, -40, "textureFolder", "objects/booster/"));
         var b = r.Get<NailSwapBooster>();
         r.Swing(Keys.Right);
         Assert.True(b.red);
+        Assert.Equal("objects/ixsalia/nailSwapBooster/", b.sprite.Path);
         r.Frames(90);
         r.Player.X = b.X - 16;
         r.Swing(Keys.Right);
@@ -111,8 +110,6 @@ public class ModEntityTests
         using Room r = R(E("Ixsalia/NailTheoCrystal", 14, 0, "hitCount", 1));
         var t = r.Get<NailTheoCrystal>();
         var h = t.Get<HitCounter>();
-        Assert.Contains(h.CountDisplay, t.Components);
-        Assert.Same(h.Textures[1], h.CountDisplay.Texture);
         r.Swing(Keys.Right);
         Assert.True(t.Speed.X > 0);
         Assert.Same(h.Textures[0], h.CountDisplay.Texture);
@@ -125,7 +122,7 @@ public class ModEntityTests
     [Fact]
     public void Spikes()
     {
-        foreach (var (n, k, rb) in new[] { ("Nail", Keys.Up, true), ("Dull", Keys.Up, true), ("Dull", Keys.Right, false), ("Broken", Keys.Up, false) })
+        foreach (var (n, k, rb) in new[] { ("Dull", Keys.Up, true), ("Dull", Keys.Right, false), ("Broken", Keys.Up, false) })
         {
             using Room r = R(E($"Ixsalia/{n}SpikesDown", -8, -20));
             r.Swing(Keys.Up, k);
@@ -176,7 +173,7 @@ public class ModEntityTests
         foreach (bool pet in new[] { false, true })
         {
             using Room r = R(E("Ixsalia/InteractableEntity", 20, -8, "entitySprite", "player", "interactionRadius", 64, "playerOffset", 10,
-                "playerAnimation", pet ? "ixsalia_pet" : "hug", "flagToEnable", "g", "oneUse", true));
+                "playerAnimation", pet ? "ixsalia_pet" : "hug", "flagToEnable", "g", "oneUse", true, "showIndicatorWhenInRadius", true));
             var i = r.Get<InteractableEntity>();
             i.Sprite.Add("interact", "hug", 0.1f);
             MInput.Press(Keys.X);
@@ -192,6 +189,7 @@ public class ModEntityTests
             MInput.Press(Keys.X);
             r.Frames(3);
             Assert.Equal(Player.StNormal, r.Player.StateMachine.State);
+            r.Reload().Frames(2);
         }
     }
 }

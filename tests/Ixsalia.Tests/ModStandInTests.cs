@@ -20,8 +20,8 @@ public class ModStandInTests
         using Room room = new(new CelesteNetClientModule());
         Settings.ForceEnableNail = true;
         room.Load();
-        var me = CelesteNetClientModule.Instance.Connect("me");
-        var peer = CelesteNetRelay.Connect("other");
+        var me = CelesteNetClientModule.Instance.Connect();
+        var peer = CelesteNetRelay.Connect();
         var ghost = new Ghost(me, peer.PlayerInfo);
         room.Level.Add(ghost);
         room.Level.UpdateLists();

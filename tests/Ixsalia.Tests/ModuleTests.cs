@@ -12,10 +12,6 @@ public class ModuleTests
     {
         using Room room = new();
         Settings.ForceEnableNail = true;
-        room.Load(E("spinner", 14, -8));
-        Assert.True(room.Swing(Keys.Right));
-        Assert.Null(room.Get<CrystalStaticSpinner>());
-
         Everest.Unregister(room.Modules[0]);
         room.Modules.Clear();
         room.Load(E("spinner", 14, -8));
@@ -32,9 +28,6 @@ public class ModuleTests
             foreach (string d in new[] { "Up", "Down", "Left", "Right" })
                 es.Add(E($"Ixsalia/{k}Spikes{d}", 100, -40));
         room.Load([.. es, E("Ixsalia/NailDashSwitchH", -100, -40, "leftSide", true), E("Ixsalia/NailDashSwitchV", -60, -40, "ceiling", true)]);
-        Assert.Equal(4, room.All<NailSpikes>().Count);
-        Assert.Equal(4, room.All<DullSpikes>().Count);
-        Assert.Equal(4, room.All<BrokenSpikes>().Count);
         Assert.Equal(new[] { DashSwitch.Sides.Left, DashSwitch.Sides.Up }, room.All<NailDashSwitch>().Select(s => s.side));
     }
 

@@ -5,15 +5,6 @@ namespace Ixsalia.Tests;
 
 public class NailTests
 {
-    static Room R(float x = 0, float y = 0, params EntityData[] es)
-    {
-        Room r = new();
-        Settings.ForceEnableNail = true;
-        r.Load(es);
-        r.Player.Position = new(x, y);
-        return r;
-    }
-
     [Fact]
     public void ReboundOpposesSwing()
     {
@@ -23,7 +14,8 @@ public class NailTests
             (-175, 10, [Keys.Right], s => s.X == -125),
             (0, 0, [Keys.Down, Keys.Right], s => s.X < -80 && s.Y == -160) })
         {
-            using Room r = R(x, y);
+            using Room r = R();
+            r.Player.Position = new(x, y);
             Assert.True(r.Swing(k));
             Assert.True(ok(r.Player.Speed), $"{k[^1]} {r.Player.Speed}");
         }
@@ -34,7 +26,8 @@ public class NailTests
     {
         foreach (int wait in new[] { 0, 8 })
         {
-            using Room r = R(-164, 8);
+            using Room r = R();
+            r.Player.Position = new(-164, 8);
             Assert.True(r.Swing(Keys.Down));
             r.Frames(wait);
             MInput.Press(Keys.Left);
@@ -61,7 +54,7 @@ public class NailTests
     [Fact]
     public void NoSwingHoldingOrDummy()
     {
-        using (Room r = R(0, 0, E("theoCrystal", 0, 0)))
+        using (Room r = R(E("theoCrystal", 0, 0)))
         {
             Assert.True(r.Player.Pickup(r.Get<TheoCrystal>().Hold));
             Assert.False(r.Swing(Keys.Down));

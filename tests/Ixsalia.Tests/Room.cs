@@ -53,6 +53,14 @@ public sealed class Room : IDisposable
         return data;
     }
 
+    /// <summary>A new room with the nail forced on, loaded with the entities.</summary>
+    public static Room R(params EntityData[] entities)
+    {
+        Room r = new();
+        Settings.ForceEnableNail = true;
+        return r.Load(entities);
+    }
+
     public Room Load(params EntityData[] entities)
     {
         LevelData room = new() { Name = "a", Solids = { new Rectangle(-160, 0, 320, 16) } };
@@ -101,6 +109,7 @@ public sealed class Room : IDisposable
         Loader.table = new(initialTable);
         NailComponent.Queue.Clear();
         Celeste.Mod.GravityHelper.GravityHelperModule.PlayerInverted = false;
+        IxsaliaModule.UnsupportedSkins.Clear();
         MInput.ReleaseAll();
     }
 }

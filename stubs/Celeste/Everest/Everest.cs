@@ -1,4 +1,4 @@
-// Stand-in for the Everest mod loader: registers modules (settings, session, save data, Load and
+// Stand-in for the Everest mod loader: registers modules (settings, session, Load and
 // Initialize), maps their [CustomEntity] names, finds their content and applies decal handlers.
 using System.Reflection;
 using System.Xml;
@@ -27,7 +27,6 @@ namespace Celeste.Mod
         public virtual Type SaveDataType => null;
         public EverestModuleSettings _Settings;
         public EverestModuleSession _Session;
-        public EverestModuleSaveData _SaveData;
 
         public abstract void Load();
         public abstract void Unload();
@@ -48,14 +47,12 @@ namespace Celeste.Mod
         public ButtonBinding(params Keys[] keys) => Button = new VirtualButton(0.08f, keys);
 
         public bool Pressed => Button.Pressed;
-        public bool Check => Button.Check;
         public void ConsumeBuffer() => Button.ConsumeBuffer();
-        public void ConsumePress() => Button.ConsumePress();
     }
 
     public class ModAsset
     {
-        public string PathVirtual, FilePath;
+        public string FilePath;
 
         public bool TryDeserialize<T>(out T result)
         {
@@ -92,7 +89,6 @@ namespace Celeste.Mod
             GFX.Load(roots.Prepend(Path.Combine(AppContext.BaseDirectory, "Content")));
             if (module.SettingsType != null) module._Settings = (EverestModuleSettings)Activator.CreateInstance(module.SettingsType);
             if (module.SessionType != null) module._Session = (EverestModuleSession)Activator.CreateInstance(module.SessionType);
-            if (module.SaveDataType != null) module._SaveData = (EverestModuleSaveData)Activator.CreateInstance(module.SaveDataType);
             foreach (Type type in assembly.GetTypes())
                 foreach (string id in type.GetCustomAttribute<Entities.CustomEntityAttribute>()?.IDs ?? Array.Empty<string>())
                     EntityLoaders[id.Split('=')[0].Trim()] = EntityLoader(type, id);
@@ -133,7 +129,7 @@ namespace Celeste.Mod
                 foreach (string root in roots)
                     foreach (string candidate in new[] { path + ".yaml", path + ".yml", path })
                         if (File.Exists(Path.Combine(root, candidate)))
-                            return new ModAsset { PathVirtual = path, FilePath = Path.Combine(root, candidate) };
+                            return new ModAsset { FilePath = Path.Combine(root, candidate) };
                 return null;
             }
         }
@@ -163,7 +159,7 @@ namespace Celeste.Mod
         public static void ApplyHandlers(Decal decal)
         {
             string texture = decal.Name["decals/".Length..];
-            foreach (var (path, properties) in entries.Where(e => e.Path == texture || (e.Path.EndsWith('/') && texture.StartsWith(e.Path))))
+            foreach (var (path, properties) in entries.Where(e => e.Path == texture))
                 foreach (XmlElement property in properties.ChildNodes.OfType<XmlElement>())
                     if (handlers.TryGetValue(property.Name, out var create))
                     {

@@ -55,20 +55,12 @@ public abstract class Platform : Entity
     public List<StaticMover> staticMovers = new();
     public Vector2 Shake;
     public int SurfaceSoundIndex;
-    public bool Safe;
-    private float shakeTimer;
 
-    protected Platform(Vector2 position, bool safe) : base(position) => Safe = safe;
+    protected Platform(Vector2 position) : base(position) { }
 
     public Vector2 ExactPosition => Position;
 
-    public void StartShaking(float time) => shakeTimer = time;
-
-    public override void Update()
-    {
-        base.Update();
-        if (shakeTimer > 0) shakeTimer -= Engine.DeltaTime;
-    }
+    public void StartShaking(float time) { }
 
     public void MoveTo(Vector2 position)
     {
@@ -95,7 +87,7 @@ public class Solid : Platform
 {
     public bool StopPlayerRunIntoAnimation = true;
 
-    public Solid(Vector2 position, float width, float height, bool safe) : base(position, safe) =>
+    public Solid(Vector2 position, float width, float height, bool safe) : base(position) =>
         Collider = new Hitbox(width, height);
 }
 
@@ -388,7 +380,6 @@ public class HeartGem : Entity
     public HeartGem(EntityData data, Vector2 offset) : base(data.Position + offset)
     {
         Collider = new Hitbox(16, 16, -8, -8);
-        Add(new PlayerCollider(Collect));
     }
 
     public void Collect(Player player)

@@ -90,9 +90,11 @@ namespace Celeste
         }
 
         public string Attr(string key, string defaultValue = "") => TryGet(key, out string v) ? v : defaultValue;
-        public bool Bool(string key, bool defaultValue = false) => TryGet(key, out string v) ? bool.Parse(v) : defaultValue;
-        public int Int(string key, int defaultValue = 0) => TryGet(key, out string v) ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        public float Float(string key, float defaultValue = 0f) => TryGet(key, out string v) ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
+        public bool Bool(string key, bool defaultValue = false) => TryGet(key, out string v) && bool.TryParse(v, out bool b) ? b : defaultValue;
+        public int Int(string key, int defaultValue = 0) =>
+            TryGet(key, out string v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue;
+        public float Float(string key, float defaultValue = 0f) =>
+            TryGet(key, out string v) && float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
         public T Enum<T>(string key, T defaultValue) where T : struct =>
             Values.TryGetValue(key, out object v) && v is T t ? t : TryGet(key, out string s) && System.Enum.TryParse(s, true, out T parsed) ? parsed : defaultValue;
         public Color HexColor(string key, Color defaultValue = default) => TryGet(key, out string v) ? Calc.HexToColor(v) : defaultValue;
@@ -202,7 +204,6 @@ namespace Celeste
             Collider = new Hitbox(data.Width, data.Height);
 
         public virtual void OnEnter(Player player) { }
-        public virtual void OnLeave(Player player) { }
     }
 
     public class Decal : Entity

@@ -8,17 +8,11 @@ namespace Celeste;
 
 public enum Facings { Right = 1, Left = -1 }
 
-public enum PlayerSpriteMode { Madeline, Badeline }
-
 public class PlayerSprite : Sprite
 {
-    public string spriteName;
+    public string spriteName = "player";
 
-    public PlayerSprite(PlayerSpriteMode mode) : base(GFX.Game, "")
-    {
-        spriteName = mode == PlayerSpriteMode.Badeline ? "badeline" : "player";
-        GFX.SpriteBank.CreateOn(this, spriteName);
-    }
+    public PlayerSprite() : base(GFX.Game, "") => GFX.SpriteBank.CreateOn(this, spriteName);
 }
 
 public class PlayerHair : Component
@@ -38,7 +32,7 @@ public class Player : Actor
     public const int StNormal = 0, StDash = 2, StSwim = 3, StBoost = 4, StRedDash = 5, StHitSquash = 6,
         StLaunch = 7, StDreamDash = 9, StDummy = 11, StStarFly = 19;
 
-    public enum IntroTypes { Respawn, None }
+    public enum IntroTypes { Respawn }
 
     public Facings Facing = Facings.Right;
     public PlayerSprite Sprite;
@@ -58,10 +52,10 @@ public class Player : Actor
     private float boostTimer, dashTimer;
     private int dashFrame;
 
-    public Player(Vector2 position, PlayerSpriteMode spriteMode = PlayerSpriteMode.Madeline) : base(position)
+    public Player(Vector2 position) : base(position)
     {
         Collider = new Hitbox(8, 11, -4, -11);
-        Add(Sprite = new PlayerSprite(spriteMode));
+        Add(Sprite = new PlayerSprite());
         Add(Hair = new PlayerHair());
         Add(StateMachine = new StateMachine());
         StateMachine.SetCallbacks(StNormal, NormalUpdate);
@@ -108,7 +102,7 @@ public class Player : Actor
         {
             bool inside = CollideCheck(trigger);
             if (inside && !trigger.Triggered) { trigger.Triggered = true; trigger.OnEnter(this); }
-            else if (!inside && trigger.Triggered) { trigger.Triggered = false; trigger.OnLeave(this); }
+            else if (!inside) trigger.Triggered = false;
         }
         foreach (PlayerCollider pc in Scene.Tracker.GetComponents<PlayerCollider>().Cast<PlayerCollider>())
             pc.Check(this);

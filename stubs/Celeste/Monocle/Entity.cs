@@ -57,18 +57,8 @@ public class Entity
             c.EntityAdded(scene);
     }
 
-    public virtual void Removed(Scene scene)
-    {
-        foreach (Component c in Components.ToList())
-            c.EntityRemoved(scene);
-        Scene = null;
-    }
-
-    public virtual void Awake(Scene scene)
-    {
-        foreach (Component c in Components.ToList())
-            c.EntityAwake();
-    }
+    public virtual void Removed(Scene scene) => Scene = null;
+    public virtual void Awake(Scene scene) { }
 
     public virtual void Update() => Components.Update();
     public virtual void Render() { }
@@ -115,8 +105,6 @@ public class Component
     public virtual void Added(Entity entity) => Entity = entity;
     public virtual void Removed(Entity entity) => Entity = null;
     public virtual void EntityAdded(Scene scene) { }
-    public virtual void EntityRemoved(Scene scene) { }
-    public virtual void EntityAwake() { }
     public virtual void Update() { }
     public virtual void Render() { }
     public virtual void DebugRender(Camera camera) { }
@@ -183,8 +171,7 @@ public class ComponentList : IEnumerable<Component>
 [AttributeUsage(AttributeTargets.Class)]
 public class TrackedAttribute : Attribute
 {
-    public bool Inherited;
-    public TrackedAttribute(bool inherited = false) => Inherited = inherited;
+    public TrackedAttribute(bool inherited = false) { }
 }
 
 /// <summary>Finds what the scene holds by type.</summary>

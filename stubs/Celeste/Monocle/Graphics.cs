@@ -66,7 +66,7 @@ public class GraphicsComponent : Component
     public Vector2 Position, Origin, Scale = Vector2.One;
     public float Rotation;
     public Color Color = Color.White;
-    public bool FlipX, FlipY;
+    public bool FlipX;
 
     public GraphicsComponent(bool active) : base(active, true) { }
 
@@ -224,8 +224,6 @@ public class SpriteBank
             }
         }
     }
-
-    public bool Has(string id) => sprites.ContainsKey(id);
 
     public Sprite Create(string id) => CreateOn(new Sprite(atlas, ""), id);
 

@@ -119,7 +119,6 @@ public class Coroutine : Component
             switch (now.Current)
             {
                 case float wait: waitTimer = wait; return;
-                case int wait: waitTimer = wait; return;
                 case SwapImmediately swap: enumerators.Push(swap.Inner); continue;
                 case IEnumerator inner: enumerators.Push(inner); return;
                 default: return;
@@ -174,7 +173,6 @@ public class StateMachine : Component
 
 public class Wiggler : Component
 {
-    public float Value;
     public Wiggler() : base(false, false) { }
     public void Start() => Active = true;
     public void Stop() => Active = false;
@@ -230,7 +228,6 @@ public class VirtualButton
         MInput.Buttons.Add(this);
     }
 
-    public bool Check => Keys.Any(MInput.Check);
     public bool Pressed => !consumed && (bufferCounter > 0 || Keys.Any(MInput.Pressed));
 
     public void Update()
