@@ -9,9 +9,7 @@ public class ContentTests
     [Fact]
     public void ContentLoads()
     {
-        using Room room = new();
-        Settings.ForceEnableNail = true;
-        room.Load(E("Ixsalia/InteractableEntity", 60, -8, "entitySprite", "player"), E("Ixsalia/NailTheoCrystal", 80, -8, "hitCount", 3),
+        using Room room = R(E("Ixsalia/InteractableEntity", 60, -8, "entitySprite", "player"), E("Ixsalia/NailTheoCrystal", 80, -8, "hitCount", 3),
             E("Ixsalia/NailRefill", 100, -30), E("Ixsalia/NailRefill", 120, -30, "twoDash", true), E("Ixsalia/NailBooster", -60, -30),
             E("Ixsalia/NailSwapBooster", -90, -30), E("Ixsalia/NailHittableSprite", -120, -30, "nodes", new Vector2[] { new(-130, -40), new(-110, -20) }));
         room.Frames(5);

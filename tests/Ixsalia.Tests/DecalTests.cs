@@ -9,9 +9,7 @@ public class DecalTests
     [Fact]
     public void HitDecals()
     {
-        using Room r = new();
-        Settings.ForceEnableNail = true;
-        r.Load();
+        using Room r = R();
         var d = r.Session.Levels[0].FgDecals;
         d.Add(new() { Texture = "test/lamp", Position = new(20, -8), Scale = new(2, 1) });
         d.Add(new() { Texture = "test/bell", Position = new(-12, -8), Scale = new(-1, 1) });

@@ -22,10 +22,8 @@ public class HelperApiTests
     [Fact]
     public void DiagonalsOffSwingsDown()
     {
-        using Room room = new();
-        Settings.ForceEnableNail = true;
+        using Room room = R();
         Settings.NailDiagonals = false;
-        room.Load();
         Assert.True(room.Swing(Keys.Right, Keys.Down));
         Assert.Equal(Vector2.UnitY, Nail.RelativeNailDir);
     }
@@ -33,10 +31,8 @@ public class HelperApiTests
     [Fact]
     public void SkinWithoutNailPlaysThrow()
     {
-        using Room room = new();
-        Settings.ForceEnableNail = true;
+        using Room room = R();
         IxsaliaModule.UnsupportedSkins.Add("player");
-        room.Load();
         Assert.True(room.Swing(Keys.Right));
         Assert.Equal("throw", room.Player.Sprite.CurrentAnimationID);
     }
@@ -58,9 +54,7 @@ public class HelperApiTests
     [Fact]
     public void ReboundAppliesOnceAtMax()
     {
-        using Room room = new();
-        Settings.ForceEnableNail = true;
-        room.Load();
+        using Room room = R();
         Entity e = new(new Vector2(0, 6)) { Collider = new Hitbox(8, 4) };
         e.Add(IxsaliaAPI.CreateNailCollider((Func<Player, Vector2, bool>)((p, d) => { IxsaliaAPI.ApplyNailRebound(1.5f); return true; })));
         room.Level.Add(e);

@@ -12,9 +12,7 @@ public class HookTests
     [Fact]
     public void BlocksReact()
     {
-        using Room room = new();
-        Settings.ForceEnableNail = true;
-        room.Load(E("dashBlock", 5, -16));
+        using Room room = R(E("dashBlock", 5, -16));
         room.Swing(Keys.Right);
         Assert.Null(room.Get<DashBlock>());
         room.Frames(10);

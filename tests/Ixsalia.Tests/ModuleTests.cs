@@ -36,18 +36,14 @@ public class ModuleTests
     {
         foreach (bool on in new[] { true, false })
         {
-            using Room r = new();
-            Settings.ForceEnableNail = true;
+            using Room r = R();
             Settings.NailFreezeFrames = on;
-            r.Load();
             MInput.Press(Keys.V);
             r.Frames();
             Assert.Equal(on, Engine.FreezeTimer > 0);
         }
-        using Room room = new();
-        Settings.ForceEnableNail = true;
+        using Room room = R();
         IxsaliaModule.Session.SwingCooldown = 1;
-        room.Load();
         Assert.True(room.Swing(Keys.Right));
         Assert.False(room.Swing(Keys.Right));
         room.Frames(60);

@@ -29,9 +29,7 @@ public class TriggerTests
     [Fact]
     public void BlockModifierShieldsOneSpinner()
     {
-        using Room room = new();
-        Settings.ForceEnableNail = true;
-        room.Load(E("spinner", 14, -12), E("spinner", 14, -2), E("Ixsalia/NailModifierTrigger", 4, -20, "block", true, "height", 6));
+        using Room room = R(E("spinner", 14, -12), E("spinner", 14, -2), E("Ixsalia/NailModifierTrigger", 4, -20, "block", true, "height", 6));
         room.Swing(Keys.Right);
         Assert.Equal(-12, Assert.Single(room.All<CrystalStaticSpinner>()).Y);
     }
