@@ -123,9 +123,9 @@ public class HitCounter : Component
     // Removes countDisplay when cateye is grabbed
     public void CherryHelperUpdate()
     {
-        // Only runs when the entity type is assignable from CatEye; the display then follows the
+        // Only runs when the entity is a CatEye or derives from it; the display then follows the
         // cat eye's Collidable flag.
-        if (!Entity.GetType().IsAssignableFrom(typeof(CherryHelper.CatEye))) return;
+        if (!typeof(CherryHelper.CatEye).IsAssignableFrom(Entity.GetType())) return;
 
         var cateye = Entity as CherryHelper.CatEye;
         CountDisplay.Visible = cateye?.Collidable ?? false;

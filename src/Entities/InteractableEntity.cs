@@ -49,8 +49,9 @@ public class InteractableEntity : Entity {
 
 		if (flipX) {
 			// Mirroring keeps the player on the facing side of the flipped sprite; e.g. an offset
-			// of 12 becomes -12.
-			playerOffset *= -1;
+			// of 12 becomes -12, while 999 stays the in-place value.
+			if (playerOffset != 999)
+				playerOffset *= -1;
 			Sprite.FlipX = true;
 		}
 
@@ -130,7 +131,8 @@ public class InteractableEntity : Entity {
     }
 
     public IEnumerator animationRoutine(Player player) {
-        // The player is a dummy for the whole routine, and retry is blocked until it ends.
+        // The player is a dummy for the whole routine, and retry is blocked until it ends or is
+        // aborted.
         player.StateMachine.state = Player.StDummy;
         player.level.CanRetry = false;
         // An offset of 999 means interact in place with no walk and no facing change.
@@ -142,6 +144,7 @@ public class InteractableEntity : Entity {
         if(Math.Abs(X - player.X+playerOffset) > 4 && playerOffset != 999 || player.Dead || !player.OnGround()) { 
             if (!player.Dead)
                 player.StateMachine.state = Player.StNormal;
+            player.level.CanRetry = true;
             yield break;
         }
         Sprite.Play("interact", true);

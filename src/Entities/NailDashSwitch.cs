@@ -9,7 +9,7 @@ namespace Celeste.Mod.Ixsalia.Entities;
 )]
 public class NailDashSwitch: DashSwitch {
     /// <summary>
-    /// Sprite defaults to an empty string when the attribute is missing.
+    /// Sprite defaults to the game's "default" switch sprite when the attribute is missing.
     /// </summary>
     public NailDashSwitch(EntityData data, Vector2 offset) : base(
         data.Position + offset,
@@ -20,7 +20,7 @@ public class NailDashSwitch: DashSwitch {
             data.Level.Name,
             data.ID
         ),
-        data.Attr("sprite", "")
+        data.Attr("sprite", "default")
     ) {
         // Without canDash a dash does not press the switch.
         OnDashCollide = data.Bool("canDash") ? OnDashed : null;

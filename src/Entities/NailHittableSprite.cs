@@ -161,7 +161,7 @@ public class NailHittableSprite : Entity
         if (hitDirections.Count == 0) // no direction based animations
         {
             if (!sprite.Has("hit"))
-                return "hitFinish"; // Just a backup if 'hit' doesn't exist for some reason.
+                return sprite.Has("hitFinish") ? "hitFinish" : "idle"; // Just a backup if 'hit' doesn't exist for some reason.
 
             return "hit";
         }
@@ -206,9 +206,9 @@ public class NailHittableSprite : Entity
 
     public void OnFinish(string currentAnimationId)
     {
-        // Only these three hit animations chain into hitFinish; every other one goes back to idle
-        // and re-arms the collider.
-        if (currentAnimationId == "hit" || currentAnimationId == "hitLeft" || currentAnimationId == "hitRight")
+        // Only these three hit animations, and every hit of a permanent sprite, chain into
+        // hitFinish; every other one goes back to idle and re-arms the collider.
+        if (permanent || currentAnimationId == "hit" || currentAnimationId == "hitLeft" || currentAnimationId == "hitRight")
             if (sprite.Has("hitFinish"))
             {
                 sprite.Play("hitFinish");

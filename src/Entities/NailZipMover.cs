@@ -23,6 +23,7 @@ public class NailZipMover : Solid {
     private MTexture[,] edges = new MTexture[3, 3];
     private MTexture temp = new MTexture();
     private SoundSource sfx = new SoundSource();
+    private EventInstance noReturnSound;
     private Sprite streetlight;
     private BloomPoint bloom;
     private ZipMoverPathRenderer pathRenderer;
@@ -153,6 +154,7 @@ public class NailZipMover : Solid {
     }
 
     public override void Removed(Scene scene) {
+        Audio.Stop(noReturnSound);
         scene.Remove(pathRenderer);
         pathRenderer = null;
         base.Removed(scene);
@@ -311,7 +313,7 @@ public class NailZipMover : Solid {
                 yield return null;
             }
 
-            EventInstance instance = Audio.Play(soundEvent);
+            noReturnSound = Audio.Play(soundEvent);
             Input.Rumble(RumbleStrength.Light, RumbleLength.Short);
             StartShaking(0.1f);
             // The short windup before moving matches the shake.
@@ -337,7 +339,7 @@ public class NailZipMover : Solid {
             Input.Rumble(RumbleStrength.Medium, RumbleLength.Medium);
             SceneAs<Level>().Shake();
             StopPlayerRunIntoAnimation = true;
-            Audio.Stop(instance);
+            Audio.Stop(noReturnSound);
             streetlight.SetAnimationFrame(1);
             activated = false;
             // Swapping the ends makes the next hit travel back; percent stays consistent through

@@ -9,7 +9,7 @@ namespace Ixsalia.Tests;
 public class ModEntityTests
 {
     static EntityData S(float x, float y, params object[] a) =>
-        E("Ixsalia/NailHittableSprite", x, y, [.. a, "textureFolder", "t/hs", "nodes", new Vector2[] { new(x - 4, y - 2), new(x + 3, y + 2) }]);
+        E("Ixsalia/NailHittableSprite", x, y, ["textureFolder", "t/hs", "nodes", new Vector2[] { new(x - 4, y - 2), new(x + 3, y + 2) }, .. a]);
 
     [Fact]
     public void ZipMover()
@@ -150,6 +150,9 @@ public class ModEntityTests
         Assert.Equal("hitFinish", s[0].sprite.CurrentAnimationID);
         Assert.Null(s[0].Get<IxsaliaNailCollider>());
         Assert.Equal("idle", s[1].sprite.CurrentAnimationID);
+        using Room i = R(S(12, -6, "textureFolder", "t/hi", "flag", "hi"));
+        i.Swing(Keys.Right);
+        Assert.Contains("hi", i.Session.Flags);
     }
 
     [Fact]
@@ -157,13 +160,15 @@ public class ModEntityTests
     {
         foreach (bool f in new[] { false, true })
         {
-            using Room r = R(S(-12, -6, "flipX", f), S(9, -2, "flipX", f));
+            using Room r = R(S(-12, -6, "flipX", f), S(9, -2, "flipX", f, "permanent", true, "animationSpeeds", "3|0.1|3"));
             var s = r.All<NailHittableSprite>();
             r.Swing(Keys.Left);
             r.Frames(10);
             r.Swing(Keys.Right, Keys.Down);
             Assert.Equal(f ? "hitRight" : "hitLeft", s[0].sprite.CurrentAnimationID);
             Assert.Equal(f ? "hitDownLeft" : "hitDownRight", s[1].sprite.CurrentAnimationID);
+            r.Frames(10);
+            Assert.Equal("hitFinish", s[1].sprite.CurrentAnimationID);
         }
     }
 
@@ -190,6 +195,18 @@ public class ModEntityTests
             r.Frames(3);
             Assert.Equal(Player.StNormal, r.Player.StateMachine.State);
             r.Reload().Frames(2);
+        }
+        foreach (int off in new[] { 999, 200 })
+        {
+            using Room r = R(E("Ixsalia/InteractableEntity", 20, -8, "entitySprite", "player", "interactionRadius", 64, "playerOffset", off,
+                "flipX", true, "flagToEnable", "g"));
+            r.Get<InteractableEntity>().Sprite.Add("interact", "hug", 0.1f);
+            MInput.Press(Keys.X);
+            r.Frames();
+            MInput.ReleaseAll();
+            r.Frames(200);
+            Assert.Equal(off == 999, r.Session.Flags.Contains("g"));
+            Assert.True(r.Level.CanRetry);
         }
     }
 }
