@@ -13,7 +13,7 @@ public static class IxsaliaHelper
 
     public static bool NailEnabled() => IxsaliaModule.Settings.ForceEnableNail || IxsaliaModule.Session.NailEnabled;
 
-    public static bool activateButtonPressed() => IxsaliaModule.SwingButton.Pressed;
+    public static bool SwingButtonPressed() => IxsaliaModule.SwingButton.Pressed;
 
     /// <summary>
     /// A blocking modifier wins over an enabling one; without either the entity follows whether the

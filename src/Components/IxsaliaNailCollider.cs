@@ -89,7 +89,7 @@ public class IxsaliaNailCollider : Component
             Mechanics.Nail.ConsumeSwing();
             if (playTinkSound)
                 player.Play("event:/bratano_ixsalia/tink");
-            knc.ReflectionShit(player, method, parameters);
+            knc.InvokeReflectionMethod(player, method, parameters);
             return true;
         };
 
@@ -128,7 +128,7 @@ public class IxsaliaNailCollider : Component
         if (HasBeenHit.GetValueOrDefault()) Entity?.Get<HitCounter>()?.Decrement();
     }
 
-    private void ReflectionShit(Player player, string reflectionMethod, string parameters)
+    private void InvokeReflectionMethod(Player player, string reflectionMethod, string parameters)
     {
         if (string.IsNullOrEmpty(reflectionMethod)) return;
         

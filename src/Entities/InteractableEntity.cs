@@ -127,10 +127,10 @@ public class InteractableEntity : Entity {
     }
 
     public void Interact(Player player) {
-        Add(new Coroutine(animationRoutine(player), true));
+        Add(new Coroutine(AnimationRoutine(player), true));
     }
 
-    public IEnumerator animationRoutine(Player player) {
+    public IEnumerator AnimationRoutine(Player player) {
         // The player is a dummy for the whole routine, and retry is blocked until it ends or is
         // aborted.
         player.StateMachine.state = Player.StDummy;

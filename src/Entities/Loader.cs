@@ -87,7 +87,7 @@ public static class Loader {
 
 	private static void AddCherryHelper()
     {
-		table.Add(typeof(CatEye), () => new CatEyetHook().Added);
+		table.Add(typeof(CatEye), () => new CatEyeHook().Added);
     }
     #endregion
 }

@@ -66,7 +66,7 @@ public class NailHittableSprite : Entity
         CreateSprite(data.Width, data.Height, data.Bool("flipX"), data.Bool("flipY"), Calc.ToRad(data.Float("rotation")));
         // Has to run after CreateSprite, since it only registers directions whose animation was
         // actually loaded.
-        ConstrucDirectionLookupTable();
+        ConstructDirectionLookupTable();
 
         // An already hit permanent sprite returns before the collider is added, so it can never be
         // hit again this session.
@@ -91,7 +91,7 @@ public class NailHittableSprite : Entity
         Add(knc = IxsaliaAPI.CreateNailColliderWithCustomHitbox(OnNailHit, hitbox));
     }
 
-    private void ConstrucDirectionLookupTable()
+    private void ConstructDirectionLookupTable()
     {
         if (sprite.Has("hitUp"))
             hitDirections.Add(new Vector2(0, -1), "hitUp");

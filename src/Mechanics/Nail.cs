@@ -247,7 +247,7 @@ public class Nail
         // Both button buffers are consumed so a single press cannot also trigger a grab or queue a
         // second swing.
         if (IxsaliaHelper.NailEnabled()
-            && IxsaliaHelper.activateButtonPressed()
+            && IxsaliaHelper.SwingButtonPressed()
             && SwingCooldown <= 0
             && self.Holding == null
             && AllowedStates.Contains(self.StateMachine.State))

@@ -2,7 +2,7 @@ using Celeste.Mod.Ixsalia.Components;
 using Monocle;
 namespace Celeste.Mod.Ixsalia.Entities.EntityHooks;
 
-public class CatEyetHook {
+public class CatEyeHook {
 
     public void Added(Entity self, Scene scene) {
         if (self.Get<IxsaliaNailCollider>() == null) {
