@@ -24,14 +24,13 @@ namespace Celeste.Mod.Ixsalia
                         // Indices are 1-based: 1 is red, 2 yellow, 3 green. Zero, negative and
                         // out-of-range indices fall back to Red rather than throwing, so callers
                         // never get null.
-                        var option = i switch
+                        return i switch
                         {
                             1 => Red,
                             2 => Yellow,
                             3 => Green,
                             _ => Red
                         };
-                        return option;
                     }
                 }
 

@@ -12,7 +12,7 @@ public class NailData : DataType<NailData>
 {
     static NailData()
     {
-        DataID = $"Ixsalia/NailData/0";
+        DataID = "Ixsalia/NailData/0";
     }
 
     public DataPlayerInfo Player;

@@ -41,7 +41,7 @@ public class DullSpikes : Spikes {
 
 	public override void Added(Scene scene) {
 		// The collider is added before base.Added so it exists when the global Spikes hook runs.
-		Add(IxsaliaNailCollider.CreateCollider((System.Func<Player, Vector2, DullSpikes, bool>)OnNailHit, null, this));
+		Add(IxsaliaNailCollider.CreateCollider(OnNailHit, null, this));
 		base.Added(scene);
 		string direction = Direction.ToString().ToLower();
 		List<MTexture> atlasSubtextures = GFX.Game.GetAtlasSubtextures("danger/spikes/" + spikeType + "_" + direction);

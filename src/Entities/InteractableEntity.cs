@@ -90,7 +90,7 @@ public class InteractableEntity : Entity {
         } else if (delay >= 0) {
             delay -= Engine.DeltaTime;
             talk.UI.Highlighted = false;
-            talk.UI.Visible = (delay > 0f) ? true : false;
+            talk.UI.Visible = delay > 0f;
         }
     }
 

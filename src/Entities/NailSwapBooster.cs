@@ -61,10 +61,10 @@ public class NailSwapBooster : Booster
     public override void Added(Scene scene)
     {
         base.Added(scene);
-        Component temp = IxsaliaAPI.CreateNailCollider(OnNailHit, this);
+        Component collider = IxsaliaAPI.CreateNailCollider(OnNailHit, this);
 
-        if (temp != null)
-            Add(temp);
+        if (collider != null)
+            Add(collider);
     }
 
     public bool OnNailHit(Player player, Vector2 nailDir, NailSwapBooster self)

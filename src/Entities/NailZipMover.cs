@@ -50,7 +50,7 @@ public class NailZipMover : Solid {
         bloom.Y = bloomSetting.Y;
         // Bloom is positioned relative to the entity, so this re-centers it horizontally; CenterX
         // - Position.X is half the width.
-        bloom.X = (CenterX - Position.X) + (float)bloomSetting.X;
+        bloom.X = (CenterX - Position.X) + bloomSetting.X;
         bloom.Visible = bloomSetting.Enabled;
     }
 
@@ -175,7 +175,7 @@ public class NailZipMover : Solid {
                 // The phase offset plus travel rotation is wrapped into [0,1) and scaled to a
                 // frame index. For example, with 4 frames and a wrapped value of 0.6, this picks
                 // frame 2.
-                MTexture innerCog = innerCogs[(int)(mod((cogAngle + (dir * percent * MathF.PI * 4)) / 1.5707963705062866f, 1f) * count)];
+                MTexture innerCog = innerCogs[(int)(mod((cogAngle + (dir * percent * MathF.PI * 4)) / (MathF.PI / 2f), 1f) * count)];
                 Rectangle subRect = new(0, 0, innerCog.Width, innerCog.Height);
                 Vector2 drawOffset = Vector2.Zero;
                 // Cogs touching the outer rim are cropped 2px and shifted inward so they don't
@@ -213,12 +213,12 @@ public class NailZipMover : Solid {
             }
         }
 
-        for (int l = 0; (float)l < Width / 8.0; l++) {
-            for (int m = 0; (float)m < Height / 8.0; m++) {
+        for (int l = 0; l < Width / 8.0; l++) {
+            for (int m = 0; m < Height / 8.0; m++) {
                 // A column index maps to 0 for the first tile, 2 for the last, and 1 in between;
                 // the same goes for rows with d. Centre tiles (1,1) are skipped.
-                int c = l == 0 ? 0 : ((float)l == Width / 8.0 - 1.0 ? 2 : 1);
-                int d = m == 0 ? 0 : ((float)m == Height / 8.0 - 1.0 ? 2 : 1);
+                int c = l == 0 ? 0 : (l == Width / 8.0 - 1.0 ? 2 : 1);
+                int d = m == 0 ? 0 : (m == Height / 8.0 - 1.0 ? 2 : 1);
                 if (c != 1 || d != 1) {
                     edges[c, d].Draw(new Vector2(X + (l * 8), Y + (m * 8)));
                 }
@@ -448,13 +448,13 @@ public class NailZipMover : Solid {
             from = zipMover.start + new Vector2(zipMover.Width / 2f, zipMover.Height / 2f);
             to = zipMover.target + new Vector2(zipMover.Width / 2f, zipMover.Height / 2f);
             sparkAdd = Calc.Perpendicular(Calc.SafeNormalize(from - to, 5f));
-            float num = Calc.Angle(from - to);
+            float angle = Calc.Angle(from - to);
             // Sparks fan out 22.5 degrees (pi/8) on either side of the track direction at each
             // end.
-            sparkDirFromA = num + 0.3926991f;
-            sparkDirFromB = num - 0.3926991f;
-            sparkDirToA = num + 3.1415927f - 0.3926991f;
-            sparkDirToB = num + 3.1415927f + 0.3926991f;
+            sparkDirFromA = angle + MathF.PI / 8f;
+            sparkDirFromB = angle - MathF.PI / 8f;
+            sparkDirToA = angle + MathF.PI - MathF.PI / 8f;
+            sparkDirToB = angle + MathF.PI + MathF.PI / 8f;
             cog = GFX.Game[zipMover.textureFolder + "/cog"];
         }
 
@@ -493,7 +493,7 @@ public class NailZipMover : Solid {
             Draw.Line(from + value2 + offset, to + value2 + offset, colorOverride ?? ropeColor);
             // The rope teeth scroll with percent; the offset wraps within the 4px spacing so the
             // teeth seem to move along the rope.
-            for (float num2 = 4f - (float)(zipMover.percent * 3.1415926535897931 * 8.0 % 4.0);
+            for (float num2 = 4f - (float)(zipMover.percent * Math.PI * 8.0 % 4.0);
                  num2 < (to - from).Length();
                  num2 += 4f) {
                 Vector2 a = from + value + Calc.Perpendicular(vector) + vector * num2;

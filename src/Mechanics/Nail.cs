@@ -176,7 +176,7 @@ public class Nail
             self.Facing = PreviousFacing;
             self.Sprite.Scale.X = Calc.Approach(self.Sprite.Scale.X, 1f, 1.75f * Engine.DeltaTime);
             self.Sprite.Scale.Y = Calc.Approach(self.Sprite.Scale.Y, 1f, 1.75f * Engine.DeltaTime);
-            if (self.StateMachine.State != 11)
+            if (self.StateMachine.State != Player.StDummy)
             {
                 if (self.level.InSpace)
                 {
@@ -225,7 +225,7 @@ public class Nail
             NailWallBoostTimer -= Engine.DeltaTime;
             if (self.moveX == self.wallBoostDir)
             {
-                self.Speed.X = 130f * (float)self.moveX;
+                self.Speed.X = 130f * self.moveX;
                 NailWallBoostTimer = 0f;
             }
         }
@@ -367,7 +367,6 @@ public class Nail
             }
             self.Play("event:/bratano_ixsalia/swing");
         }
-        return;
     }
 
     /// <summary>
@@ -438,12 +437,12 @@ public class Nail
             SwingTimer = 0;
 
             // Change nail hitbox colour
-            NailHitbox NailHitboxComponent = self.Get<NailHitbox>();
+            NailHitbox nailHitbox = self.Get<NailHitbox>();
 
-            if (NailHitboxComponent != null)
+            if (nailHitbox != null)
             {
-                NailHitboxComponent.Color.G = 40;
-                NailHitboxComponent.Color.A = 128;
+                nailHitbox.Color.G = 40;
+                nailHitbox.Color.A = 128;
             }
         }
     }
@@ -484,7 +483,7 @@ public class Nail
             // at least 250 + addition upward.
             if (self.dashAttackTimer > 0.05 && self.SuperWallJumpAngleCheck)
             {
-                self.Speed.Y = self.Speed.Y = Math.Min(self.Speed.Y - verticalSpeedAddition, -250f - verticalSpeedAddition);
+                self.Speed.Y = Math.Min(self.Speed.Y - verticalSpeedAddition, -250f - verticalSpeedAddition);
             }
             else
             {
@@ -604,7 +603,7 @@ public class Nail
 
         // Forces the normal state directly through the State setter so the knockback velocities
         // are not overwritten by the current state.
-        player.StateMachine.State = 0;
+        player.StateMachine.State = Player.StNormal;
     }
 
     public static void ConsumeSwing()
