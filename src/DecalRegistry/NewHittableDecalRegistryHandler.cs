@@ -41,17 +41,17 @@ public class NewHittableDecalRegistryHandler : DecalRegistryHandler {
     }
 
     public override void ApplyTo(Decal decal) {
-        var _hitDecals = IxsaliaModule.Session.HitDecals;
+        var hitDecals = IxsaliaModule.Session.HitDecals;
         // A permanently hit decal, keyed by position plus room name, is swapped straight away for
         // its finished image when that image exists.
-        if (_hitDecals.Contains(decal.Position.ToString() + decal.SceneAs<Level>().Session.Level) && GFX.Game.HasAtlasSubtextures(decal.Name + "_hitFinish")) {
-            Decal decal2 = new Decal(
+        if (hitDecals.Contains(decal.Position.ToString() + decal.SceneAs<Level>().Session.Level) && GFX.Game.HasAtlasSubtextures(decal.Name + "_hitFinish")) {
+            Decal replacement = new Decal(
                 decal.Name.Substring(7) + "_hitFinish",
                 decal.Position,
                 decal.Scale,
                 decal.Depth
             );
-            decal.Scene?.Add(decal2);
+            decal.Scene?.Add(replacement);
             decal.RemoveSelf();
             return;
         }
@@ -90,26 +90,26 @@ public class NewHittableDecalRegistryHandler : DecalRegistryHandler {
         if (this.permanent) {
             IxsaliaModule.Session.HitDecals.Add(decal.Position.ToString() + player.level.Session.Level);
         }
-        Decal decal2;
+        Decal replacement;
         // With a hit animation, it plays once and then becomes the finished image; otherwise the
         // finished image appears directly.
         if (GFX.Game.HasAtlasSubtextures(decal.Name + "_hit")) {
-            decal2 = new Decal(
+            replacement = new Decal(
                 decal.Name.Substring(7) + "_hit",
                 decal.Position,
                 decal.Scale,
                 decal.Depth
             );
-            decal2.Add(new PlayOnce());
+            replacement.Add(new PlayOnce());
         } else {
-            decal2 = new Decal(
+            replacement = new Decal(
                 decal.Name.Substring(7) + "_hitFinish",
                 decal.Position,
                 decal.Scale,
                 decal.Depth
             );
         }
-        decal.Scene?.Add(decal2);
+        decal.Scene?.Add(replacement);
         decal.RemoveSelf();
         return true;
     }
@@ -125,14 +125,14 @@ public class NewHittableDecalRegistryHandler : DecalRegistryHandler {
             // Triggers when the next animation step would pass the last frame.
             if ((int)(decal.frame + decal.AnimationSpeed * Engine.DeltaTime) >= decal.textures.Count) {
                 var name = decal.Name.Remove(0, 7);
-                var decal2 = new Decal(
+                var replacement = new Decal(
                     GFX.Game.HasAtlasSubtextures(decal.Name + "Finish")    ? // support for old naming conventions
                         name + "Finish" : name[0..^4],
                     decal.Position,
                     decal.Scale,
                     decal.Depth
                 );
-                decal.Scene?.Add(decal2);
+                decal.Scene?.Add(replacement);
                 decal.RemoveSelf();
             }
         }

@@ -57,9 +57,9 @@ public class BrokenSpikes : Spikes {
 		// Re-textures every spike image with a random variant for this type and direction, after
 		// base.Added has built the images.
 		List<MTexture> atlasSubtextures = GFX.Game.GetAtlasSubtextures("danger/spikes/" + spikeType + "_" + direction);
-		foreach (Image item2 in base.Components.GetAll<Image>())
+		foreach (Image image in base.Components.GetAll<Image>())
 		{
-			item2.Texture = Calc.Choose(Calc.Random, atlasSubtextures);
+			image.Texture = Calc.Choose(Calc.Random, atlasSubtextures);
 		}
 	}
 }

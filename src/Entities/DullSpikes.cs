@@ -45,9 +45,9 @@ public class DullSpikes : Spikes {
 		base.Added(scene);
 		string direction = Direction.ToString().ToLower();
 		List<MTexture> atlasSubtextures = GFX.Game.GetAtlasSubtextures("danger/spikes/" + spikeType + "_" + direction);
-		foreach (Image item2 in base.Components.GetAll<Image>())
+		foreach (Image image in base.Components.GetAll<Image>())
 		{
-			item2.Texture = Calc.Choose(Calc.Random, atlasSubtextures);
+			image.Texture = Calc.Choose(Calc.Random, atlasSubtextures);
 		}
 	}
 	

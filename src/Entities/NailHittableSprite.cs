@@ -219,7 +219,7 @@ public class NailHittableSprite : Entity
         Add(knc);
     }
 
-    public void TryAdd(string animId, string animationPath, Sprite sprite2, bool loop, int index)
+    public void TryAdd(string animId, string animationPath, Sprite newSprite, bool loop, int index)
     {
         // Animations with no textures are skipped, so the sprite's Has check later tells which
         // ones exist.
@@ -227,8 +227,8 @@ public class NailHittableSprite : Entity
             return;
 
         if (loop)
-            sprite2.AddLoop(animId, animationPath, float.Parse(delays[index]));
+            newSprite.AddLoop(animId, animationPath, float.Parse(delays[index]));
         else
-            sprite2.Add(animId, animationPath, float.Parse(delays[index]));
+            newSprite.Add(animId, animationPath, float.Parse(delays[index]));
     }
 }

@@ -238,66 +238,66 @@ public class NailZipMover : Solid {
             return;
         }
 
-        bool flag = to.Y != ExactPosition.Y;
-        bool flag2 = to.X != ExactPosition.X;
-        if (flag && !flag2) {
-            int num = System.Math.Sign(to.Y - ExactPosition.Y);
-            Vector2 vector = (num != 1) ? TopLeft : BottomLeft;
-            int num2 = 4;
-            if (num == 1) {
+        bool movingY = to.Y != ExactPosition.Y;
+        bool movingX = to.X != ExactPosition.X;
+        if (movingY && !movingX) {
+            int dirY = System.Math.Sign(to.Y - ExactPosition.Y);
+            Vector2 edge = (dirY != 1) ? TopLeft : BottomLeft;
+            int spanStart = 4;
+            if (dirY == 1) {
                 // When moving down, the particle span starts near the bottom edge, capped at 20px;
                 // when moving up, the span ends no lower than 16px.
-                num2 = System.Math.Min((int)Height - 12, 20);
+                spanStart = System.Math.Min((int)Height - 12, 20);
             }
 
-            int num3 = (int)Height;
-            if (num == -1) {
-                num3 = System.Math.Max(16, (int)Height - 16);
+            int spanEnd = (int)Height;
+            if (dirY == -1) {
+                spanEnd = System.Math.Max(16, (int)Height - 16);
             }
 
             // Sparks are emitted only on sides that are rubbing against another solid.
-            if (Scene.CollideCheck<Solid>(vector + new Vector2(-2f, -num * 2))) {
-                for (int i = num2; i < num3; i += 8) {
-                    SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, TopLeft + new Vector2(0f, i + (num * 2f)),
-                        (num == 1) ? -MathF.PI / 4f : (MathF.PI / 4f));
+            if (Scene.CollideCheck<Solid>(edge + new Vector2(-2f, -dirY * 2))) {
+                for (int i = spanStart; i < spanEnd; i += 8) {
+                    SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, TopLeft + new Vector2(0f, i + (dirY * 2f)),
+                        (dirY == 1) ? -MathF.PI / 4f : (MathF.PI / 4f));
                 }
             }
 
-            if (!Scene.CollideCheck<Solid>(vector + new Vector2(Width + 2f, -num * 2))) {
+            if (!Scene.CollideCheck<Solid>(edge + new Vector2(Width + 2f, -dirY * 2))) {
                 return;
             }
 
-            for (int j = num2; j < num3; j += 8) {
-                SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, TopRight + new Vector2(-1f, j + (num * 2f)),
-                    (num == 1) ? (-3f * MathF.PI / 4f) : (3f * MathF.PI / 4f));
+            for (int j = spanStart; j < spanEnd; j += 8) {
+                SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, TopRight + new Vector2(-1f, j + (dirY * 2f)),
+                    (dirY == 1) ? (-3f * MathF.PI / 4f) : (3f * MathF.PI / 4f));
             }
-        } else if (flag2 && !flag) {
-            int num4 = System.Math.Sign(to.X - ExactPosition.X);
-            Vector2 vector2 = (num4 != 1) ? TopLeft : TopRight;
-            int num5 = 4;
-            if (num4 == 1) {
-                num5 = System.Math.Min((int)Width - 12, 20);
-            }
-
-            int num6 = (int)Width;
-            if (num4 == -1) {
-                num6 = System.Math.Max(16, (int)Width - 16);
+        } else if (movingX && !movingY) {
+            int dirX = System.Math.Sign(to.X - ExactPosition.X);
+            Vector2 edge = (dirX != 1) ? TopLeft : TopRight;
+            int spanStart = 4;
+            if (dirX == 1) {
+                spanStart = System.Math.Min((int)Width - 12, 20);
             }
 
-            if (Scene.CollideCheck<Solid>(vector2 + new Vector2(-num4 * 2, -2f))) {
-                for (int k = num5; k < num6; k += 8) {
-                    SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, TopLeft + new Vector2(k + (num4 * 2f), -1f),
-                        (num4 == 1) ? (3f * MathF.PI / 4f) : MathF.PI / 4f);
+            int spanEnd = (int)Width;
+            if (dirX == -1) {
+                spanEnd = System.Math.Max(16, (int)Width - 16);
+            }
+
+            if (Scene.CollideCheck<Solid>(edge + new Vector2(-dirX * 2, -2f))) {
+                for (int k = spanStart; k < spanEnd; k += 8) {
+                    SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, TopLeft + new Vector2(k + (dirX * 2f), -1f),
+                        (dirX == 1) ? (3f * MathF.PI / 4f) : MathF.PI / 4f);
                 }
             }
 
-            if (!Scene.CollideCheck<Solid>(vector2 + new Vector2(-num4 * 2, Height + 2f))) {
+            if (!Scene.CollideCheck<Solid>(edge + new Vector2(-dirX * 2, Height + 2f))) {
                 return;
             }
 
-            for (int l = num5; l < num6; l += 8) {
-                SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, BottomLeft + new Vector2(l + (num4 * 2f), 0f),
-                    (num4 == 1) ? (-3f * MathF.PI / 4f) : (-MathF.PI / 4f));
+            for (int l = spanStart; l < spanEnd; l += 8) {
+                SceneAs<Level>().ParticlesFG.Emit(ZipMover.P_Scrape, BottomLeft + new Vector2(l + (dirX * 2f), 0f),
+                    (dirX == 1) ? (-3f * MathF.PI / 4f) : (-MathF.PI / 4f));
             }
         }
     }
@@ -396,8 +396,8 @@ public class NailZipMover : Solid {
                 at = Calc.Approach(at, 1f, returnSpeed * Engine.DeltaTime);
                 percent = 1f - Ease.SineIn(at);
                 // The return leg does not call ScrapeParticlesCheck, so it makes no scrape sparks.
-                Vector2 to2 = Vector2.Lerp(target, start, Ease.SineIn(at));
-                MoveTo(to2);
+                Vector2 to = Vector2.Lerp(target, start, Ease.SineIn(at));
+                MoveTo(to);
             }
 
             StopPlayerRunIntoAnimation = true;
@@ -485,25 +485,25 @@ public class NailZipMover : Solid {
         }
 
         private void DrawCogs(Vector2 offset, Color? colorOverride = null) {
-            Vector2 vector = Calc.SafeNormalize(to - from);
-            Vector2 value = Calc.Perpendicular(vector) * 3f;
-            Vector2 value2 = -Calc.Perpendicular(vector) * 4f;
-            float num = zipMover.percent * MathF.PI * 2f;
-            Draw.Line(from + value + offset, to + value + offset, colorOverride ?? ropeColor);
-            Draw.Line(from + value2 + offset, to + value2 + offset, colorOverride ?? ropeColor);
+            Vector2 dir = Calc.SafeNormalize(to - from);
+            Vector2 ropeSideA = Calc.Perpendicular(dir) * 3f;
+            Vector2 ropeSideB = -Calc.Perpendicular(dir) * 4f;
+            float rotation = zipMover.percent * MathF.PI * 2f;
+            Draw.Line(from + ropeSideA + offset, to + ropeSideA + offset, colorOverride ?? ropeColor);
+            Draw.Line(from + ropeSideB + offset, to + ropeSideB + offset, colorOverride ?? ropeColor);
             // The rope teeth scroll with percent; the offset wraps within the 4px spacing so the
             // teeth seem to move along the rope.
-            for (float num2 = 4f - (float)(zipMover.percent * Math.PI * 8.0 % 4.0);
-                 num2 < (to - from).Length();
-                 num2 += 4f) {
-                Vector2 a = from + value + Calc.Perpendicular(vector) + vector * num2;
-                Vector2 a2 = to + value2 - vector * num2;
-                Draw.Line(a + offset, a + vector * 2f + offset, colorOverride ?? ropeLightColor);
-                Draw.Line(a2 + offset, a2 - vector * 2f + offset, colorOverride ?? ropeLightColor);
+            for (float toothAt = 4f - (float)(zipMover.percent * Math.PI * 8.0 % 4.0);
+                 toothAt < (to - from).Length();
+                 toothAt += 4f) {
+                Vector2 toothA = from + ropeSideA + Calc.Perpendicular(dir) + dir * toothAt;
+                Vector2 toothB = to + ropeSideB - dir * toothAt;
+                Draw.Line(toothA + offset, toothA + dir * 2f + offset, colorOverride ?? ropeLightColor);
+                Draw.Line(toothB + offset, toothB - dir * 2f + offset, colorOverride ?? ropeLightColor);
             }
 
-            cog.DrawCentered(from + offset, colorOverride ?? Color.White, 1f, num);
-            cog.DrawCentered(to + offset, colorOverride ?? Color.White, 1f, num);
+            cog.DrawCentered(from + offset, colorOverride ?? Color.White, 1f, rotation);
+            cog.DrawCentered(to + offset, colorOverride ?? Color.White, 1f, rotation);
         }
     }
 }

@@ -38,16 +38,16 @@ public class SpikesHook {
         // Maps Up, Down, Left, Right to 0 to 3; any other value gives false, which counts as a
         // valid hit.
         Direction dir = (Direction)spikeDir;
-        bool flag = dir switch {
+        bool missesPoints = dir switch {
             Direction.Up => nailDir.Y <= 0,
             Direction.Down => nailDir.Y >= 0,
             Direction.Left => nailDir.X < 0 || player.Right > collider.AbsoluteRight + 2f,
             Direction.Right => nailDir.X > 0 || player.Left < collider.AbsoluteLeft - 2f,
             _ => false
         };
-        // The flag marks a swing that does not meet the spikes' points, so it is inverted to give
-        // true for valid hits.
-        return !flag;
+        // missesPoints marks a swing that does not meet the spikes' points, so it is inverted to
+        // give true for valid hits.
+        return !missesPoints;
     }
 
     /// <summary>
@@ -57,19 +57,19 @@ public class SpikesHook {
         Direction dir = (Direction)spikeDir;
         // Applies only to a downward swing, with the player at least 4 units below the spikes'
         // position, against side-facing spikes.
-        bool flag = Nail.RelativeNailDir == new Vector2(0, 1) 
+        bool besideSideSpikes = Nail.RelativeNailDir == new Vector2(0, 1) 
             && player.Position.Y >= position.Y + 4f
             && dir is Direction.Left or Direction.Right;
-        if (flag) {
-            int num = dir == Direction.Left ? -1 : 1;
+        if (besideSideSpikes) {
+            int pointSide = dir == Direction.Left ? -1 : 1;
             // A player on the side the spikes point to gets a wall boost away from the facing
             // direction for 0.1 seconds.
-            if (Math.Sign(player.Position.X - position.X) == num) {
+            if (Math.Sign(player.Position.X - position.X) == pointSide) {
                 player.wallBoostDir = -(int)player.Facing;
                 Nail.NailWallBoostTimer = 0.1f;
             }
             // Movement back toward the spikes is halved, except during a dream dash.
-            if (Math.Sign(player.Speed.X) == -num && player.StateMachine.state != Player.StDreamDash) {
+            if (Math.Sign(player.Speed.X) == -pointSide && player.StateMachine.state != Player.StDreamDash) {
                 player.Speed.X *= 0.5f;
             }
         }

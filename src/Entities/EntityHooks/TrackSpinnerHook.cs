@@ -24,8 +24,8 @@ public class TrackSpinnerHook {
             Vector2 start = self.Position;
             // The end point is offset an extra 16 units, so the full push is 16 plus the distance
             // along the nail.
-            Vector2 startStart = start + nailDir * 16f;
-            Vector2 end = startStart + nailDir * distance;
+            Vector2 pushStart = start + nailDir * 16f;
+            Vector2 end = pushStart + nailDir * distance;
             // Thirteen eased steps, same timing as the rotating spinner knockback.
             for (int i = 1; i <= 100; i += 8) {
                 self.SceneAs<Level>().ParticlesBG.Emit(

@@ -40,7 +40,7 @@ public class TriggerSpikesHook {
     public bool NailCollideCheck(Player player) {
         // Temporarily swaps in the nail hitbox for the current direction; it is moved 14 units
         // down when gravity is inverted.
-        Collider holdPlayer = player.Collider;
+        Collider holdCollider = player.Collider;
         player.Collider = Nail.NailHitBoxes[Calc.Round(Nail.AbsoluteNailDir)];
         Vector2 holdPosition = player.Collider.Position;
         if (GravityHelperImports.IsPlayerInverted()) {
@@ -50,7 +50,7 @@ public class TriggerSpikesHook {
         // The original collider and its position are restored before returning, so the player's
         // hitbox is left unchanged.
         player.Collider.Position = holdPosition;
-        player.Collider = holdPlayer;
+        player.Collider = holdCollider;
         return retValue;
     }
 }
