@@ -60,7 +60,7 @@ public class IxsaliaNailCollider : Component
         {
             var args = new List<object> {player, nailDir};
             args.AddRange(parameters ?? Array.Empty<object>());
-            // A null or non-bool result counts as no hit.
+            // A null result, as from a method returning void, counts as no hit.
             return (bool?) method.DynamicInvoke(args.ToArray()) ?? false;
         }
     };

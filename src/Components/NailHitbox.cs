@@ -79,7 +79,7 @@ public class NailHitbox : Component
         }
         
         if (entity is Player p)
-            FlipX = (int)p.Facing == -1;
+            FlipX = p.Facing == Facings.Left;
 
         if (IxsaliaModule.CelesteNetEnabled)
             CNetCheckGhost(entity);
